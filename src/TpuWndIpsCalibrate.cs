@@ -506,7 +506,7 @@ namespace DRAVEVIO.Robotics.Paint.TPU.Screens.IPS
         {
           switch (tpuPopup.DialogResult)
           {
-            case DialogResult.Ok:
+            case DialogResult.OK:
               for (int i = 0; i < lbDevices.Items.Count; i++)
               {
                 // Confirming the popup moves the list box cursor to the chosen device, which

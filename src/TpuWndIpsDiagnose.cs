@@ -81,9 +81,9 @@ namespace DRAVEVIO.Robotics.Paint.TPU.Screens.IPS
                 // 150 - 30 = 140.
                 this.gridData.Items.GetColumnInfo(2).Width = this.gridData.Width - 150 - 30;
 
-                this.gridData.Items.GetColumnInfo(0).Alignment = Controls.TpuGrid.TpuGridColumnInfo.TextAlignment.Center;
-                this.gridData.Items.GetColumnInfo(1).Alignment = Controls.TpuGrid.TpuGridColumnInfo.TextAlignment.Left;
-                this.gridData.Items.GetColumnInfo(2).Alignment = Controls.TpuGrid.TpuGridColumnInfo.TextAlignment.Left;
+                this.gridData.Items.GetColumnInfo(0).Alignment = TpuGrid.TpuGridColumnInfo.TextAlignment.Center;
+                this.gridData.Items.GetColumnInfo(1).Alignment = TpuGrid.TpuGridColumnInfo.TextAlignment.Left;
+                this.gridData.Items.GetColumnInfo(2).Alignment = TpuGrid.TpuGridColumnInfo.TextAlignment.Left;
 
                 this.gridData.ImageList = this.m_ImageList;
 

@@ -7,7 +7,7 @@ using DRAVEVIO.Robotics.Paint.Logging;
 using DRAVEVIO.Robotics.Paint.PIB;
 using DRAVEVIO.Robotics.Paint.TPU;
 using DRAVEVIO.Robotics.Paint.TPU.Controls;
-using DRAVEVIO.Robotics.Paint.TPU.Controls.TpuShortcutBar;
+using static DRAVEVIO.Robotics.Paint.TPU.Controls.TpuShortcutBar;
 using DRAVEVIO.Robotics.Paint.TPU.Screens.Paint.Base;
 using ici.ips;
 
@@ -618,7 +618,7 @@ namespace DRAVEVIO.Robotics.Paint.TPU.Screens.IPS
 				{
 					switch(popupSelect.DialogResult)
 					{
-						case DialogResult.Ok:
+						case DialogResult.OK:
 							for(int i = 0; i < lbNames.Items.Count; i++)
 							{
 								if (lbNames.Items[i].Tag.Equals(popupSelect.Selection))

@@ -2,7 +2,7 @@ using DRAVEVIO.Robotics.Paint.IPS.Util;
 using DRAVEVIO.Robotics.Paint.Logging;
 using DRAVEVIO.Robotics.Paint.TPU;
 using DRAVEVIO.Robotics.Paint.TPU.Controls;
-using DRAVEVIO.Robotics.Paint.TPU.Controls.TpuShortcutBar;
+using static DRAVEVIO.Robotics.Paint.TPU.Controls.TpuShortcutBar;
 using DRAVEVIO.Robotics.Paint.TPU.Screens.Paint.Base;
 using ici;
 using System;
@@ -205,10 +205,10 @@ namespace DRAVEVIO.Robotics.Paint.TPU.Screens.IPS
             {
                 try
                 {
-                    ip1 = Convert.ToInt64(match.Groups[1].ToString());
-                    ip2 = Convert.ToInt64(match.Groups[2].ToString());
-                    ip3 = Convert.ToInt64(match.Groups[3].ToString());
-                    ip4 = Convert.ToInt64(match.Groups[4].ToString());
+                    ip1 = System.Convert.ToInt64(match.Groups[1].ToString());
+                    ip2 = System.Convert.ToInt64(match.Groups[2].ToString());
+                    ip3 = System.Convert.ToInt64(match.Groups[3].ToString());
+                    ip4 = System.Convert.ToInt64(match.Groups[4].ToString());
                 }
                 catch (FormatException e)
                 {

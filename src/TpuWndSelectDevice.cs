@@ -4,7 +4,7 @@ using System.Windows.Forms;
 using DRAVEVIO.Robotics.Paint.Collections;
 using DRAVEVIO.Robotics.Paint.Logging;
 using DRAVEVIO.Robotics.Paint.TPU.Controls;
-using DRAVEVIO.Robotics.Paint.TPU.Controls.TpuGrid;
+using static DRAVEVIO.Robotics.Paint.TPU.Controls.TpuGrid;
 using DRAVEVIO.Robotics.Paint.TPU.Screens.Paint.Base;
 using ici.ips;
 

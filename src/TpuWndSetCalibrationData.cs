@@ -9,7 +9,7 @@ using DRAVEVIO.Robotics.Paint.Convert;
 using DRAVEVIO.Robotics.Paint.Logging;
 using DRAVEVIO.Robotics.Paint.Properties;
 using DRAVEVIO.Robotics.Paint.TPU.Controls;
-using DRAVEVIO.Robotics.Paint.TPU.Controls.TpuGrid;
+using static DRAVEVIO.Robotics.Paint.TPU.Controls.TpuGrid;
 using DRAVEVIO.Robotics.Paint.TPU.Screens.Paint.Base;
 using ici.ips;
 

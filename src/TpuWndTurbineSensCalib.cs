@@ -77,6 +77,7 @@ namespace DRAVEVIO.Robotics.Paint.TPU.Screens.IPS
 								{
 									logger.StopLogging();
 									DrawCurve(logger);
+									_running = false;
 								}
 
 							});
@@ -90,9 +91,9 @@ namespace DRAVEVIO.Robotics.Paint.TPU.Screens.IPS
 			}
 			finally
 			{
-				// This runs as soon as the work item is queued, not when calibration ends, so
-				// _running is only true while this method itself is executing.
-				_running = false;
+				// A queued calibration keeps _running true until its work item ends.
+				if (sender.ID != "Calibrate")
+					_running = false;
 			}
 		}
 
