@@ -77,10 +77,10 @@ namespace DRAVEVIO.Robotics.Paint.Resources
             get { return _instance; }
         }
 
-        /// <summary>The folder of the resources, ending with a separator.</summary>
+        /// <summary>The folder of the resources, ending with a separator; CodeBase, as a test runner may shadow-copy the assembly.</summary>
         public static string Folder
         {
-            get { return Path.Combine(Path.GetDirectoryName(typeof(ResourceManager).Assembly.Location), "Resources") + Path.DirectorySeparatorChar; }
+            get { return Path.Combine(Path.GetDirectoryName(new Uri(typeof(ResourceManager).Assembly.CodeBase).LocalPath), "Resources") + Path.DirectorySeparatorChar; }
         }
 
         public Resources LoadResources(object owner)
