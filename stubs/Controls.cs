@@ -1073,6 +1073,9 @@ namespace DRAVEVIO.Robotics.Paint.TPU.Controls
         {
             get
             {
+                // Bottom1 places one button at the bottom: the default one (e.g. Cancel).
+                if (_buttons == Buttons.Bottom1)
+                    return new[] { NameOf(_default) };
                 return Enum.GetValues(typeof(Buttons)).Cast<Buttons>()
                     .Where(b => b != Buttons.None && b != Buttons.CancelYesNo && (_buttons & b) == b)
                     .Select(NameOf).Distinct().ToList();
