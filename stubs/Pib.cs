@@ -549,9 +549,10 @@ namespace DRAVEVIO.Robotics.Paint.PIB
             }
         }
 
+        /// <summary>The brush at the 0-based index; null past the table's end.</summary>
         public Brush this[int index]
         {
-            get { return _brushes[index]; }
+            get { return index >= 0 && index < _brushes.Count ? _brushes[index] : null; }
         }
 
         public int Count
