@@ -954,7 +954,7 @@ namespace DRAVEVIO.Robotics.Paint.TPU.Controls
                 Func<string> typed = () => input is ListBox ? (((ListBox)input).SelectedItem as string) : input != null ? input.Text : null;
                 foreach (string name in DialogButtons.Reverse())
                 {
-                    Button b = new Button { Text = name, AutoSize = true };
+                    Button b = new Button { Text = name, AutoSize = true, Margin = new Padding(1) };
                     string n = name;
                     b.Click += (s, e) => close(input == null ? n : n == "OK" ? typed() : null);
                     buttons.Controls.Add(b);
