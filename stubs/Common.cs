@@ -80,7 +80,8 @@ namespace DRAVEVIO.Robotics.Paint.Resources
         /// <summary>The folder of the resources, ending with a separator.</summary>
         public static string Folder
         {
-            get { return Path.Combine(Path.GetDirectoryName(typeof(ResourceManager).Assembly.Location), "Resources") + Path.DirectorySeparatorChar; }
+            // CodeBase, not Location: the test runner runs shadow copies of the assemblies.
+            get { return Path.Combine(Path.GetDirectoryName(new Uri(typeof(ResourceManager).Assembly.CodeBase).LocalPath), "Resources") + Path.DirectorySeparatorChar; }
         }
 
         public Resources LoadResources(object owner)
