@@ -954,7 +954,7 @@ namespace DRAVEVIO.Robotics.Paint.TPU.Controls
                 Func<string> typed = () => input is ListBox ? (((ListBox)input).SelectedItem as string) : input != null ? input.Text : null;
                 foreach (string name in DialogButtons.Reverse())
                 {
-                    Button b = new Button { Text = name, AutoSize = true };
+                    Button b = new Button { Text = name, AutoSize = true, Width = 60 };
                     string n = name;
                     b.Click += (s, e) => close(input == null ? n : n == "OK" ? typed() : null);
                     buttons.Controls.Add(b);
@@ -1073,8 +1073,9 @@ namespace DRAVEVIO.Robotics.Paint.TPU.Controls
         {
             get
             {
+                // Question and Bottom1 mark the box's look; they are no buttons.
                 return Enum.GetValues(typeof(Buttons)).Cast<Buttons>()
-                    .Where(b => b != Buttons.None && b != Buttons.CancelYesNo && (_buttons & b) == b)
+                    .Where(b => b != Buttons.None && b < Buttons.Question && b != Buttons.CancelYesNo && (_buttons & b) == b)
                     .Select(NameOf).Distinct().ToList();
             }
         }

@@ -332,12 +332,13 @@ namespace DRAVEVIO.Robotics.Paint.TPU
         /// <summary>Gives the cursor keys to the first control that takes them.</summary>
         public void TpuFocusFirst()
         {
-            if (InvokeRequired && IsHandleCreated)
-            {
+            // Posted in a pendant, so that it follows an EnableView the screen has just asked for.
+            if (_pendant != null)
+                _pendant.Post(() => SetFocus(Focusables().FirstOrDefault()));
+            else if (InvokeRequired && IsHandleCreated)
                 BeginInvoke(new Handler(TpuFocusFirst));
-                return;
-            }
-            SetFocus(Focusables().FirstOrDefault());
+            else
+                SetFocus(Focusables().FirstOrDefault());
         }
 
         public void QueueJob(WorkHandler job, object data)
