@@ -88,6 +88,7 @@ namespace DRAVEVIO.Robotics.Paint.TPU.Screens.IPS
 			catch (System.Exception e)
 			{
 				Log.Exception(e);
+				_running = false;
 			}
 			finally
 			{
