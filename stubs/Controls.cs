@@ -972,6 +972,8 @@ namespace DRAVEVIO.Robotics.Paint.TPU.Controls
                     e.Handled = e.SuppressKeyPress = true;
                 };
                 form.ShowDialog(owner);
+                // Gives the keys back to the pendant (no window manager does it under Xvfb).
+                (owner as Control)?.Focus();
                 DialogResult = form.DialogResult == DialogResult.OK ? DialogResult.OK : DialogResult.Cancel;
             }
         }
