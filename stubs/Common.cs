@@ -134,9 +134,10 @@ namespace DRAVEVIO.Robotics.Paint.Convert
             return value.ToString(CultureInfo.InvariantCulture);
         }
 
+        /// <summary>At most digits decimals, without trailing zeros (3000, 2.5).</summary>
         public static string ToString(double value, int digits)
         {
-            return value.ToString("F" + digits, CultureInfo.InvariantCulture);
+            return value.ToString("0." + new string('#', digits), CultureInfo.InvariantCulture);
         }
 
         public static double ToDouble(string text)
