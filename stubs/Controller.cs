@@ -43,11 +43,11 @@ namespace DRAVEVIO.Robotics.Paint.Controller.IRC5
         internal static void Load(XElement x, Applicator applicator)
         {
             Controller controller = new Controller();
-            controller.State = ModelXml.Enum(x, "state", ControllerState.Running);
-            controller.Mode = ModelXml.Enum(x, "mode", ControllerMode.ControllerManual);
+            controller.State = ici.IciModel.EnumOf(x, "state", ControllerState.Running);
+            controller.Mode = ici.IciModel.EnumOf(x, "mode", ControllerMode.ControllerManual);
             if (x != null)
             {
-                controller.IOSystem.Signals.AddRange(x.Elements("signal").Select(s => ModelXml.Str(s, "name", string.Empty)));
+                controller.IOSystem.Signals.AddRange(x.Elements("signal").Select(s => ici.IciModel.Str(s, "name", string.Empty)));
             }
 
             Paint.PaintController paint = new Paint.PaintController();

@@ -44,7 +44,7 @@ namespace DRAVEVIO.Robotics.Paint.PIB
                 string fullName = SysIO.Path.GetFullPath(modelFile);
                 XElement root = XDocument.Load(fullName).Root;
                 // The files folder is named relative to the model file; "Files" when not named.
-                string filesFolder = SysIO.Path.GetFullPath(SysIO.Path.Combine(SysIO.Path.GetDirectoryName(fullName), ModelXml.Str(root, "files", "Files")));
+                string filesFolder = SysIO.Path.GetFullPath(SysIO.Path.Combine(SysIO.Path.GetDirectoryName(fullName), ici.IciModel.Str(root, "files", "Files")));
 
                 ici.IciModel.Load(root, filesFolder);
 
@@ -74,7 +74,7 @@ namespace DRAVEVIO.Robotics.Paint.PIB
                 pib.Util.Idrive = new IdriveUtil();
                 foreach (XElement x in root.Elements("idrive"))
                 {
-                    pib.Util.Idrive.Add((uint)ModelXml.Dbl(x, "macId", 0), ModelXml.Str(x, "serial", string.Empty));
+                    pib.Util.Idrive.Add((uint)ici.IciModel.Dbl(x, "macId", 0), ici.IciModel.Str(x, "serial", string.Empty));
                 }
 
                 pib.Parameters = new PibParameters(pib);
@@ -98,34 +98,6 @@ namespace DRAVEVIO.Robotics.Paint.PIB
 
         /// <summary>Every brush device of the model; the first is the active one.</summary>
         internal BrushDevice[] BrushDevices { get; set; } = new BrushDevice[0];
-    }
-
-    /// <summary>Reads the attributes of the device model (invariant culture).</summary>
-    internal static class ModelXml
-    {
-        internal static string Str(XElement x, string name, string def)
-        {
-            XAttribute a = x == null ? null : x.Attribute(name);
-            return a == null ? def : a.Value;
-        }
-
-        internal static double Dbl(XElement x, string name, double def)
-        {
-            double d;
-            return double.TryParse(Str(x, name, null), NumberStyles.Float, CultureInfo.InvariantCulture, out d) ? d : def;
-        }
-
-        internal static bool Bool(XElement x, string name, bool def)
-        {
-            bool b;
-            return bool.TryParse(Str(x, name, null), out b) ? b : def;
-        }
-
-        internal static T Enum<T>(XElement x, string name, T def) where T : struct
-        {
-            T e;
-            return System.Enum.TryParse(Str(x, name, null), true, out e) ? e : def;
-        }
     }
 
     public class IpsManager
@@ -265,13 +237,13 @@ namespace DRAVEVIO.Robotics.Paint.PIB
         internal static Applicator FromModel(XElement x, PIB pib)
         {
             Applicator appl = new Applicator();
-            appl.Name = ModelXml.Str(x, "name", string.Empty);
-            appl._enabled = ModelXml.Bool(x, "enabled", true);
-            appl.SensorFailed = ModelXml.Bool(x, "sensorFailed", false);
-            appl.IPSDevice = ici.IciModel.FindDevice(ModelXml.Str(x, "device", null));
+            appl.Name = ici.IciModel.Str(x, "name", string.Empty);
+            appl._enabled = ici.IciModel.Bool(x, "enabled", true);
+            appl.SensorFailed = ici.IciModel.Bool(x, "sensorFailed", false);
+            appl.IPSDevice = ici.IciModel.FindDevice(ici.IciModel.Str(x, "device", null));
             foreach (XElement s in x.Elements("signal"))
             {
-                appl.Signals.Add(new ici.ips.Signal { Name = ModelXml.Str(s, "name", string.Empty), Owner = appl.IPSDevice });
+                appl.Signals.Add(new ici.ips.Signal { Name = ici.IciModel.Str(s, "name", string.Empty), Owner = appl.IPSDevice });
             }
             return appl;
         }
@@ -398,16 +370,16 @@ namespace DRAVEVIO.Robotics.Paint.PIB
         {
             BrushDevice bd = new BrushDevice();
             bd.PIB = pib;
-            bd.Name = ModelXml.Str(x, "name", string.Empty);
-            bd.Device = ici.IciModel.FindDevice(ModelXml.Str(x, "device", null));
-            bd.BrushTable = (int)ModelXml.Dbl(x, "table", 0);
+            bd.Name = ici.IciModel.Str(x, "name", string.Empty);
+            bd.Device = ici.IciModel.FindDevice(ici.IciModel.Str(x, "device", null));
+            bd.BrushTable = (int)ici.IciModel.Dbl(x, "table", 0);
             bd.BrushChannelsInfo = x.Elements("channel").Select(c => new BrushChannelInfo
             {
-                Name = ModelXml.Str(c, "name", string.Empty),
-                Min = ModelXml.Dbl(c, "min", 0),
-                Max = ModelXml.Dbl(c, "max", 0),
-                Unit = ModelXml.Str(c, "unit", string.Empty),
-                BrushOffset = new BrushOffset { Value = ModelXml.Dbl(c, "factor", 100), Unit = ModelXml.Str(c, "factorUnit", "%") }
+                Name = ici.IciModel.Str(c, "name", string.Empty),
+                Min = ici.IciModel.Dbl(c, "min", 0),
+                Max = ici.IciModel.Dbl(c, "max", 0),
+                Unit = ici.IciModel.Str(c, "unit", string.Empty),
+                BrushOffset = new BrushOffset { Value = ici.IciModel.Dbl(c, "factor", 100), Unit = ici.IciModel.Str(c, "factorUnit", "%") }
             }).ToArray();
             bd.Output = new double[bd.BrushChannelsInfo.Length];
             return bd;
@@ -924,12 +896,12 @@ namespace DRAVEVIO.Robotics.Paint.IPS.Util
         {
             Adapter adapter = new Adapter();
             adapter._files = files;
-            adapter.Name = DRAVEVIO.Robotics.Paint.PIB.ModelXml.Str(x, "name", "LAN");
+            adapter.Name = ici.IciModel.Str(x, "name", "LAN");
             adapter._modelSettings = Settings(
-                DRAVEVIO.Robotics.Paint.PIB.ModelXml.Str(x, "method", LANAdapterMethod.Manual.ToString()),
-                DRAVEVIO.Robotics.Paint.PIB.ModelXml.Str(x, "address", "0.0.0.0"),
-                DRAVEVIO.Robotics.Paint.PIB.ModelXml.Str(x, "mask", "0.0.0.0"),
-                DRAVEVIO.Robotics.Paint.PIB.ModelXml.Str(x, "gateway", "0.0.0.0"));
+                ici.IciModel.Str(x, "method", LANAdapterMethod.Manual.ToString()),
+                ici.IciModel.Str(x, "address", "0.0.0.0"),
+                ici.IciModel.Str(x, "mask", "0.0.0.0"),
+                ici.IciModel.Str(x, "gateway", "0.0.0.0"));
             return adapter;
         }
 
