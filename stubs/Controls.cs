@@ -923,9 +923,11 @@ namespace DRAVEVIO.Robotics.Paint.TPU.Controls
             }
             using (Form form = new Form())
             {
-                form.FormBorderStyle = FormBorderStyle.FixedDialog;
+                // No border style: without a window manager (Xvfb) a framed dialog loses the
+                // frame's height from its client area.
+                form.FormBorderStyle = FormBorderStyle.None;
                 form.StartPosition = FormStartPosition.CenterParent;
-                form.ControlBox = false;
+                form.Paint += (s, e) => e.Graphics.DrawRectangle(Pens.DimGray, 0, 0, form.ClientSize.Width - 1, form.ClientSize.Height - 1);
                 form.ClientSize = new Size(240, 150);
                 form.KeyPreview = true;
                 form.Text = GetType().Name.Replace("TpuPopup", string.Empty);

@@ -976,48 +976,44 @@ namespace DRAVEVIO.Robotics.Paint.TPU.Screens.SystemInfo
 
 namespace DRAVEVIO.Robotics.Paint.TPU.Screens.RobotBase
 {
-    /// <summary>Holds while the controller is not in the given mode.</summary>
-    public class AccessibilityControllerMode : IAccessibilityHandler
+    /// <summary>A condition on the controller; Changed follows the controller's changes.</summary>
+    public abstract class AccessibilityControllerCondition : IAccessibilityHandler
     {
+        private readonly Func<IrcController, bool> _holds;
         private readonly IrcController _controller;
-        private readonly IrcMode _mode;
 
-        public AccessibilityControllerMode(IrcController controller, IrcMode mode)
+        internal AccessibilityControllerCondition(IrcController controller, Func<IrcController, bool> holds)
         {
             _controller = controller;
-            _mode = mode;
+            _holds = holds;
             if (controller != null)
                 controller.Changed += c => Changed?.Invoke();
         }
 
         public bool Holds
         {
-            get { return _controller == null || _controller.Mode != _mode; }
+            get { return _controller == null || _holds(_controller); }
         }
 
         public event Handler Changed;
     }
 
-    /// <summary>Holds while the controller is in the given state.</summary>
-    public class AccessibilityRestrictorControllerState : IAccessibilityHandler
+    /// <summary>Holds while the controller is not in the given mode.</summary>
+    public class AccessibilityControllerMode : AccessibilityControllerCondition
     {
-        private readonly IrcController _controller;
-        private readonly IrcState _state;
+        public AccessibilityControllerMode(IrcController controller, IrcMode mode)
+            : base(controller, c => c.Mode != mode)
+        {
+        }
+    }
 
+    /// <summary>Holds while the controller is in the given state.</summary>
+    public class AccessibilityRestrictorControllerState : AccessibilityControllerCondition
+    {
         public AccessibilityRestrictorControllerState(IrcController controller, IrcState state)
+            : base(controller, c => c.State == state)
         {
-            _controller = controller;
-            _state = state;
-            if (controller != null)
-                controller.Changed += c => Changed?.Invoke();
         }
-
-        public bool Holds
-        {
-            get { return _controller == null || _controller.State == _state; }
-        }
-
-        public event Handler Changed;
     }
 }
 
