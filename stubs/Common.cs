@@ -8,7 +8,7 @@ using System.Collections.Generic;
 using System.Globalization;
 using System.IO;
 
-// The tests drive the stand-ins' internal hooks (node states, controller state, ramp step time).
+// Tests may drive the stand-ins' internal hooks (node states, controller state, ramp step time).
 [assembly: InternalsVisibleTo("Tests")]
 
 namespace DRAVEVIO.Robotics.Paint
@@ -85,7 +85,7 @@ namespace DRAVEVIO.Robotics.Paint.Resources
 
         public Resources LoadResources(object owner)
         {
-            string name = owner is Type ? ((Type)owner).Name : owner.GetType().Name;
+            string name = owner.GetType().Name;
             lock (_loaded)
             {
                 Resources res;
@@ -110,7 +110,7 @@ namespace DRAVEVIO.Robotics.Paint.Resources
             foreach (string line in File.ReadAllLines(file))
             {
                 int eq = line.IndexOf('=');
-                if (eq > 0 && !line.StartsWith("#"))
+                if (eq > 0)
                     _strings[line.Substring(0, eq).Trim()] = line.Substring(eq + 1).Trim().Replace("\\n", "\n");
             }
         }

@@ -103,8 +103,7 @@ namespace DRAVEVIO.Robotics.Paint.Controller.IRC5.Paint
         /// <summary>Sets the channel's factor to value (absolute) or adds value; an unknown name changes nothing.</summary>
         public void SetBrushFactor(string channelName, int value, bool absolute)
         {
-            DRAVEVIO.Robotics.Paint.PIB.PIB pib = DRAVEVIO.Robotics.Paint.PIB.PIB.Instance;
-            BrushDevice device = pib == null ? null : pib.ActiveBrushDevice;
+            BrushDevice device = DRAVEVIO.Robotics.Paint.PIB.PIB.Instance.ActiveBrushDevice;
             BrushChannelInfo channel = device == null ? null : device.BrushChannelsInfo.FirstOrDefault(c => c.Name == channelName);
             if (channel == null)
             {

@@ -364,7 +364,8 @@ namespace DRAVEVIO.Robotics.Paint.TPU.Controls
         protected override void OnMouseDown(MouseEventArgs e)
         {
             base.OnMouseDown(e);
-            int row = e.Y / RowHeight < RowsHeader ? e.Y / RowHeight : e.Y / RowHeight - RowsHeader + _top + RowsHeader;
+            // Below the header rows the grid is scrolled by _top rows.
+            int row = e.Y / RowHeight < RowsHeader ? e.Y / RowHeight : e.Y / RowHeight + _top;
             int x = 0, column = -1;
             for (int c = 0; c < Items.Columns && column < 0; c++)
             {
@@ -840,9 +841,8 @@ namespace DRAVEVIO.Robotics.Paint.TPU.Controls
             Controls.AddRange(new Control[] { picture, label, tpuHtmlViewer });
             _title = title;
             _menu = new TpuShortcutBar.TpuShortcutMenu { ID = string.Empty, Text = string.Empty };
-            foreach (Buttons b in Enum.GetValues(typeof(Buttons)))
-                if (b != Buttons.None && b != Buttons.CancelYesNo && (buttons & b) == b && _menu.GetItem(TpuPopupMessage.NameOf(b)) == null)
-                    _menu.Add(_menu, TpuPopupMessage.NameOf(b), TpuPopupMessage.NameOf(b));
+            foreach (string name in TpuPopupMessage.NamesOf(buttons))
+                _menu.Add(_menu, name, name);
         }
 
         public void SetDismissable(bool dismissable)
@@ -1080,11 +1080,16 @@ namespace DRAVEVIO.Robotics.Paint.TPU.Controls
                 // Bottom1 places one button at the bottom: the default one (e.g. Cancel).
                 if (_buttons == Buttons.Bottom1)
                     return new[] { NameOf(_default) };
-                // Question and Bottom1 mark the box's look; they are no buttons.
-                return Enum.GetValues(typeof(Buttons)).Cast<Buttons>()
-                    .Where(b => b != Buttons.None && b < Buttons.Question && b != Buttons.CancelYesNo && (_buttons & b) == b)
-                    .Select(NameOf).Distinct().ToList();
+                return NamesOf(_buttons);
             }
+        }
+
+        /// <summary>The names of the buttons among the flags; Question and Bottom1 mark a box's look, they are no buttons.</summary>
+        internal static List<string> NamesOf(Buttons buttons)
+        {
+            return Enum.GetValues(typeof(Buttons)).Cast<Buttons>()
+                .Where(b => b != Buttons.None && b < Buttons.Question && b != Buttons.CancelYesNo && (buttons & b) == b)
+                .Select(NameOf).Distinct().ToList();
         }
 
         internal override string DefaultButton
@@ -1108,7 +1113,7 @@ namespace DRAVEVIO.Robotics.Paint.TPU.Controls
         }
     }
 
-    /// <summary>A list of items to pick one from; Selection is the picked one.</summary>
+    /// <summary>A list of items to pick one from, shown by their text (a device's is its name); Selection is the picked one.</summary>
     public class TpuPopupSelect : TpuPopupBase
     {
         private readonly IList _items;
@@ -1121,18 +1126,11 @@ namespace DRAVEVIO.Robotics.Paint.TPU.Controls
 
         public object Selection { get; set; }
 
-        /// <summary>The name shown for an item: a device's name, else its text.</summary>
-        internal static string NameOf(object item)
-        {
-            ici.ips.Device device = item as ici.ips.Device;
-            return device != null ? device.Name : System.Convert.ToString(item);
-        }
-
         internal override Control CreateInput()
         {
             ListBox list = new ListBox();
             foreach (object item in _items)
-                list.Items.Add(NameOf(item));
+                list.Items.Add(System.Convert.ToString(item));
             list.SelectedIndex = Math.Max(_items.IndexOf(Selection), _items.Count > 0 ? 0 : -1);
             return list;
         }
@@ -1140,7 +1138,7 @@ namespace DRAVEVIO.Robotics.Paint.TPU.Controls
         internal override bool Accept(string answer)
         {
             foreach (object item in _items)
-                if (NameOf(item) == answer)
+                if (System.Convert.ToString(item) == answer)
                 {
                     Selection = item;
                     return true;
@@ -1196,12 +1194,10 @@ namespace DRAVEVIO.Robotics.Paint.Controls.IO.FileServices
     public class Filter
     {
         internal readonly string _extension;
-        internal readonly Image _icon;
 
         public Filter(string extension, Image icon)
         {
             _extension = extension.TrimStart('.', '*');
-            _icon = icon;
         }
     }
 
@@ -1234,7 +1230,7 @@ namespace DRAVEVIO.Robotics.Paint.Controls.IO.FileServices
         {
             get
             {
-                return (_fs.GetFiles(_path) ?? new FileInfo[0])
+                return _fs.GetFiles(_path)
                     .Where(f => !f.IsDirectory && (_filters.Count == 0 || _filters.Any(x => f.Name.EndsWith("." + x._extension, StringComparison.OrdinalIgnoreCase))))
                     .OrderBy(f => f.Name).ToList();
             }

@@ -107,8 +107,8 @@ namespace ici
         internal static List<Calibrator> Calibrators { get; private set; } = new List<Calibrator>();
         /// <summary>Every calibration, in the model's order.</summary>
         internal static List<Calibration> Calibrations { get; private set; } = new List<Calibration>();
-        /// <summary>The local folder of the PIB's files.</summary>
-        internal static string FilesFolder { get; private set; }
+        /// <summary>The PIB's files, in the model's files folder.</summary>
+        internal static DRAVEVIO.Robotics.Paint.IO.FileServices.FileService Files { get; private set; }
 
         #endregion
 
@@ -125,7 +125,7 @@ namespace ici
                 Calibrations.ForEach(c => c.Stop());
                 Purger?.Stop();
 
-                FilesFolder = filesFolder;
+                Files = new DRAVEVIO.Robotics.Paint.IO.FileServices.FileService(filesFolder);
                 MainNode = null;
                 ReadModules(client, root.Element("client"));
 
@@ -335,19 +335,13 @@ namespace ici
             return name == null ? null : Devices.FirstOrDefault(d => d.Name == name);
         }
 
-        /// <summary>The local path of a PIB path ('/'-separated, relative to the files folder).</summary>
-        internal static string LocalPath(string pibPath)
-        {
-            return Path.Combine(FilesFolder ?? string.Empty, (pibPath ?? string.Empty).Replace('\\', '/').TrimStart('/'));
-        }
-
         /// <summary>
         /// A value of the given type (bool, int or double) read from its text, null when it is not
         /// one; without a type: bool for true/false, int without a decimal point, else double.
         /// </summary>
         internal static object ParseValue(string text, Type type)
         {
-            text = (text ?? string.Empty).Trim();
+            text = text.Trim();
             bool b;
             int i;
             double d;
@@ -402,7 +396,7 @@ namespace ici
         {
             // Missing parts count as 0, so "1.0" equals 1.0.0.0.
             Version v;
-            if (!Version.TryParse(text ?? string.Empty, out v))
+            if (!Version.TryParse(text, out v))
             {
                 return new Version(0, 0, 0, 0);
             }
@@ -428,11 +422,8 @@ namespace ici
 
         internal static bool Bool(XElement x, string name, bool def)
         {
-            string s = Str(x, name, null);
             bool b;
-            if (s != null && (s.Equals("yes", StringComparison.OrdinalIgnoreCase) || s.Equals("no", StringComparison.OrdinalIgnoreCase)))
-                return s.Equals("yes", StringComparison.OrdinalIgnoreCase);
-            return bool.TryParse(s, out b) ? b : def;
+            return bool.TryParse(Str(x, name, null), out b) ? b : def;
         }
 
         internal static T EnumOf<T>(XElement x, string name, T def) where T : struct
@@ -467,7 +458,7 @@ namespace ici.ips
                 lock (IciModel.Lock)
                 {
                     _onProgress += value;
-                    reported = IciClientNode.Instance == null ? new IciNode[0] : IciClientNode.Instance.Nodes.Where(n => n.BootReported).ToArray();
+                    reported = IciClientNode.Instance.Nodes.Where(n => n.BootReported).ToArray();
                 }
                 foreach (IciNode node in reported)
                 {
@@ -486,7 +477,7 @@ namespace ici.ips
         /// <summary>The node's configuration state; null before it reported or when it has none.</summary>
         public static config_info GetState(IciNode node)
         {
-            return node == null ? null : node.BootState;
+            return node.BootState;
         }
 
         /// <summary>
@@ -749,12 +740,11 @@ namespace ici.ips
             return (CalibrationArgument[])_arguments.Clone();
         }
 
-        /// <summary>Starts the calibration with these argument values (a missing one takes its default); nothing while it runs.</summary>
+        /// <summary>Starts the calibration with these argument values, one per argument in order; nothing while it runs.</summary>
         public void Start(float[] args)
         {
             int run;
-            float[] values = _arguments.Select((a, i) => args != null && i < args.Length ? args[i] : a.Default).ToArray();
-            string used = string.Join(", ", _arguments.Select((a, i) => a.Name + " = " + IciModel.Format(values[i])));
+            string used = string.Join(", ", _arguments.Select((a, i) => a.Name + " = " + IciModel.Format(args[i])));
             lock (_lock)
             {
                 if (State == CalibrationState.Busy)
@@ -767,7 +757,7 @@ namespace ici.ips
                 Report = Calibrator.Name + " of " + Device.Name + " started with " + used + "\n";
             }
             RaiseProgress();
-            IciModel.StartThread("Calibration", () => Run(run, values, used));
+            IciModel.StartThread("Calibration", () => Run(run, args, used));
         }
 
         private void Run(int run, float[] values, string used)
@@ -910,7 +900,7 @@ namespace ici.ips
             List<EditParameters> sets = new List<EditParameters>();
             try
             {
-                string folder = IciModel.LocalPath(Path);
+                string folder = IciModel.Files.Local(Path);
                 if (Directory.Exists(folder))
                 {
                     foreach (string file in Directory.GetFiles(folder))

@@ -171,7 +171,6 @@ namespace DRAVEVIO.Robotics.Paint.TPU
         internal TpuControlBase _focus;
         private bool _viewEnabled = true;
         private readonly List<IAccessibilityHandler> _accessibility = new List<IAccessibilityHandler>();
-        private static TpuPendant.Worker _spareWorker;
 
         public TpuWindowBase()
         {
@@ -332,39 +331,23 @@ namespace DRAVEVIO.Robotics.Paint.TPU
         /// <summary>Gives the cursor keys to the first control that takes them.</summary>
         public void TpuFocusFirst()
         {
-            // Posted in a pendant, so that it follows an EnableView the screen has just asked for.
-            if (_pendant != null)
-                _pendant.Post(() => SetFocus(Focusables().FirstOrDefault()));
-            else if (InvokeRequired && IsHandleCreated)
-                BeginInvoke(new Handler(TpuFocusFirst));
-            else
-                SetFocus(Focusables().FirstOrDefault());
+            // Posted, so that it follows an EnableView the screen has just asked for.
+            _pendant.Post(() => SetFocus(Focusables().FirstOrDefault()));
         }
 
         public void QueueJob(WorkHandler job, object data)
         {
-            Worker.Enqueue(() => job(data));
+            _pendant.Jobs.Enqueue(() => job(data));
         }
 
         public void QueueJob2(WorkHandler2 job, object data1, object data2)
         {
-            Worker.Enqueue(() => job(data1, data2));
+            _pendant.Jobs.Enqueue(() => job(data1, data2));
         }
 
         #endregion
 
         #region Helpers
-
-        private TpuPendant.Worker Worker
-        {
-            get
-            {
-                if (_pendant != null)
-                    return _pendant.Jobs;
-                lock (typeof(TpuWindowBase))
-                    return _spareWorker ?? (_spareWorker = new TpuPendant.Worker());
-            }
-        }
 
         internal bool ViewEnabled
         {
@@ -502,7 +485,7 @@ namespace DRAVEVIO.Robotics.Paint.TPU
         /// <summary>Presses and releases a shortcut: OnCommnadDown, OnCommnadUp, then OnTpuCommand.</summary>
         public void Press(string id)
         {
-            Ui(() => _form.Command(id, 3));
+            Ui(() => _form.Command(id, 7));
         }
 
         /// <summary>Holds a shortcut down (OnCommnadDown).</summary>
@@ -912,7 +895,7 @@ namespace DRAVEVIO.Robotics.Paint.TPU
                     mi.Enabled = item.Enabled;
                     mi.Checked = item.Selected;
                     string id = item.ID;
-                    mi.Click += (s, e) => Command(id, 3);
+                    mi.Click += (s, e) => Command(id, 7);
                     menu.Items.Add(mi);
                 }
                 menu.Show(button, new System.Drawing.Point(0, 0), ToolStripDropDownDirection.AboveRight);
@@ -932,7 +915,7 @@ namespace DRAVEVIO.Robotics.Paint.TPU
                         window._menu.RaiseDown(item);
                     if ((what & 2) != 0)
                         window._menu.RaiseUp(item);
-                    if ((what & 4) != 0 || what == 3)
+                    if ((what & 4) != 0)
                         window.OnTpuCommand(item);
                 }
                 catch (Exception ex)
@@ -986,13 +969,12 @@ namespace DRAVEVIO.Robotics.Paint.TPU.Screens.RobotBase
         {
             _controller = controller;
             _holds = holds;
-            if (controller != null)
-                controller.Changed += c => Changed?.Invoke();
+            controller.Changed += c => Changed?.Invoke();
         }
 
         public bool Holds
         {
-            get { return _controller == null || _holds(_controller); }
+            get { return _holds(_controller); }
         }
 
         public event Handler Changed;

@@ -49,7 +49,7 @@ namespace DRAVEVIO.Robotics.Paint.PIB
                 ici.IciModel.Load(root, filesFolder);
 
                 PIB pib = new PIB();
-                pib.FileServices = new FileService(filesFolder);
+                pib.FileServices = ici.IciModel.Files;
 
                 pib.IPS = new IpsManager();
                 pib.IPS.MainNode = ici.IciModel.MainNode;
@@ -59,8 +59,8 @@ namespace DRAVEVIO.Robotics.Paint.PIB
 
                 pib.Applicators = root.Elements("applicator").Select(x => Applicator.FromModel(x, pib)).ToArray();
 
-                pib.BrushDevices = root.Elements("brushdevice").Select(x => BrushDevice.FromModel(x, pib)).ToArray();
-                pib.ActiveBrushDevice = pib.BrushDevices.FirstOrDefault();
+                // The first brush device is the active one.
+                pib.ActiveBrushDevice = root.Elements("brushdevice").Select(x => BrushDevice.FromModel(x, pib)).FirstOrDefault();
 
                 pib.Network = new PibNetwork();
                 foreach (XElement x in root.Elements("adapter"))
@@ -95,9 +95,6 @@ namespace DRAVEVIO.Robotics.Paint.PIB
         public PibParameters Parameters { get; internal set; }
         public PibUtil Util { get; internal set; }
         public FileService FileServices { get; internal set; }
-
-        /// <summary>Every brush device of the model; the first is the active one.</summary>
-        internal BrushDevice[] BrushDevices { get; set; } = new BrushDevice[0];
     }
 
     public class IpsManager
@@ -176,14 +173,12 @@ namespace DRAVEVIO.Robotics.Paint.PIB
             }
         }
 
-        internal IdriveNode Add(uint macId, string serial)
+        internal void Add(uint macId, string serial)
         {
-            IdriveNode node = new IdriveNode(this, macId, serial);
             lock (_nodes)
             {
-                _nodes.Add(node);
+                _nodes.Add(new IdriveNode(this, macId, serial));
             }
-            return node;
         }
 
         /// <summary>Gives the unit its MacId unless another unit has it or it is above 63.</summary>
@@ -363,9 +358,6 @@ namespace DRAVEVIO.Robotics.Paint.PIB
         public int BrushTable { get; set; }
         public int BrushNumber { get; set; }
 
-        /// <summary>The values last sent by HotEditBrush, one per channel.</summary>
-        internal double[] Output { get; private set; } = new double[0];
-
         internal static BrushDevice FromModel(XElement x, PIB pib)
         {
             BrushDevice bd = new BrushDevice();
@@ -381,7 +373,6 @@ namespace DRAVEVIO.Robotics.Paint.PIB
                 Unit = ici.IciModel.Str(c, "unit", string.Empty),
                 BrushOffset = new BrushOffset { Value = ici.IciModel.Dbl(c, "factor", 100), Unit = ici.IciModel.Str(c, "factorUnit", "%") }
             }).ToArray();
-            bd.Output = new double[bd.BrushChannelsInfo.Length];
             return bd;
         }
 
@@ -402,22 +393,19 @@ namespace DRAVEVIO.Robotics.Paint.PIB
             return n;
         }
 
-        /// <summary>Sends the brush's values to the device: they become its output values.</summary>
+        /// <summary>Sends the brush's values to the device: a device signal named after a channel follows the channel's value.</summary>
         public void HotEditBrush(Brush brush)
         {
-            if (brush == null)
+            if (brush == null || Device == null)
             {
                 return;
             }
-            double[] values = brush.Data.Select(d => d == null ? 0 : d.Value).ToArray();
-            Output = values;
-            // A device signal named after a channel follows the channel's value.
-            for (int i = 0; i < values.Length && i < BrushChannelsInfo.Length && Device != null; i++)
+            for (int i = 0; i < BrushChannelsInfo.Length; i++)
             {
                 ici.ips.Signal signal = DRAVEVIO.Robotics.Paint.IPS.Util.Util.FindSignal(Device.Signals, BrushChannelsInfo[i].Name);
                 if (signal != null)
                 {
-                    signal.Value = values[i];
+                    signal.Value = brush.Data[i].Value;
                 }
             }
         }
@@ -492,10 +480,6 @@ namespace DRAVEVIO.Robotics.Paint.PIB
 
         public BrushTable(BrushDevice device, FileInfo fileInfo)
         {
-            if (device == null || fileInfo == null)
-            {
-                throw new ArgumentNullException(device == null ? "device" : "fileInfo");
-            }
             _device = device;
             FileInfo = fileInfo;
             Name = SysIO.Path.GetFileNameWithoutExtension(fileInfo.Name);
@@ -568,7 +552,7 @@ namespace DRAVEVIO.Robotics.Paint.PIB
             StringBuilder sb = new StringBuilder();
             foreach (Brush brush in table)
             {
-                sb.Append(string.Join(" ", brush.Data.Select(d => (d == null ? 0 : d.Value).ToString("R", CultureInfo.InvariantCulture))));
+                sb.Append(string.Join(" ", brush.Data.Select(d => d.Value.ToString("R", CultureInfo.InvariantCulture))));
                 sb.Append('\n');
             }
             return sb.ToString();
@@ -618,10 +602,7 @@ namespace DRAVEVIO.Robotics.Paint.PIB
                     return;
                 }
                 _value = value;
-                if (_table != null)
-                {
-                    _table.Modified = true;
-                }
+                _table.Modified = true;
             }
         }
     }
@@ -651,10 +632,6 @@ namespace DRAVEVIO.Robotics.Paint.IO.FileServices
 
         public static FileInfo From(File file)
         {
-            if (file == null)
-            {
-                return null;
-            }
             return new FileInfo { FullPath = file.Path, Name = file.Path.Substring(file.Path.LastIndexOf('/') + 1), IsDirectory = file.IsDirectory };
         }
 
