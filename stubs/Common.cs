@@ -3,7 +3,6 @@
 // IPS unit texts and the collection type. Small shared types of the paint system live here.
 using System;
 using System.Runtime.CompilerServices;
-using System.Collections;
 using System.Collections.Generic;
 using System.Globalization;
 using System.IO;
@@ -52,6 +51,19 @@ namespace DRAVEVIO.Robotics.Paint.Logging
         public static void Exception(System.Exception ex)
         {
             Console.Error.WriteLine("[Exception] " + ex);
+        }
+
+        /// <summary>Runs the action; an exception it throws is logged (stand-ins' threads and event calls).</summary>
+        internal static void Run(Action action)
+        {
+            try
+            {
+                action();
+            }
+            catch (System.Exception ex)
+            {
+                Exception(ex);
+            }
         }
 
         public static void Msg(Severity severity, string message)
@@ -111,7 +123,7 @@ namespace DRAVEVIO.Robotics.Paint.Resources
             {
                 int eq = line.IndexOf('=');
                 if (eq > 0)
-                    _strings[line.Substring(0, eq).Trim()] = line.Substring(eq + 1).Trim().Replace("\\n", "\n");
+                    _strings[line.Substring(0, eq).Trim()] = line.Substring(eq + 1).Trim();
             }
         }
 
@@ -183,7 +195,7 @@ namespace DRAVEVIO.Robotics.Paint.Convert
 
 namespace DRAVEVIO.Robotics.Paint.Collections
 {
-    public class Collection<T> : IEnumerable<T>
+    public class Collection<T>
     {
         private readonly List<T> _items;
 
@@ -196,16 +208,10 @@ namespace DRAVEVIO.Robotics.Paint.Collections
         {
             return _items.GetEnumerator();
         }
-
-        IEnumerator IEnumerable.GetEnumerator()
-        {
-            return GetEnumerator();
-        }
     }
 }
 
 // Namespaces that the screens import and use nothing of; a namespace exists only with a type in it.
-namespace DRAVEVIO.Robotics.Paint.Controls { internal class Namespace { } }
 namespace DRAVEVIO.Robotics.Paint.Properties { internal class Namespace { } }
 namespace ici.cf { internal class Namespace { } }
 namespace ici.ips.util { internal class Namespace { } }

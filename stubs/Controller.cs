@@ -1,7 +1,6 @@
 // Stand-in for the robot controller's library (DRAVEVIO.Robotics.Paint.Controller.IRC5): the
 // controller with its state, mode and IO signals, the paint controller's mechanical unit and the
 // factor service. A plain stand-in: the controller is loaded from the device model file.
-using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Xml.Linq;
@@ -24,13 +23,7 @@ namespace DRAVEVIO.Robotics.Paint.Controller.IRC5
 
     public class Controller
     {
-        internal Controller()
-        {
-        }
-
         public static Controller Instance { get; internal set; }
-
-        public event Handler<Controller> Changed;
 
         public IOSystem IOSystem { get; } = new IOSystem();
         public ControllerState State { get; private set; }
@@ -56,34 +49,10 @@ namespace DRAVEVIO.Robotics.Paint.Controller.IRC5
             Instance = controller;
             Paint.PaintController.Instance = paint;
         }
-
-        /// <summary>Changes the state and raises Changed when it differs.</summary>
-        internal void SetState(ControllerState state)
-        {
-            if (State != state)
-            {
-                State = state;
-                Changed?.Invoke(this);
-            }
-        }
-
-        /// <summary>Changes the mode and raises Changed when it differs.</summary>
-        internal void SetMode(ControllerMode mode)
-        {
-            if (Mode != mode)
-            {
-                Mode = mode;
-                Changed?.Invoke(this);
-            }
-        }
     }
 
     public class IOSystem
     {
-        internal IOSystem()
-        {
-        }
-
         /// <summary>The names of the controller's IO signals.</summary>
         internal List<string> Signals { get; } = new List<string>();
 
@@ -115,10 +84,6 @@ namespace DRAVEVIO.Robotics.Paint.Controller.IRC5.Paint
 
     public class PaintController
     {
-        internal PaintController()
-        {
-        }
-
         public static PaintController Instance { get; internal set; }
 
         public MechanicalUnit ActiveMechanicalUnit { get; internal set; }
@@ -126,10 +91,6 @@ namespace DRAVEVIO.Robotics.Paint.Controller.IRC5.Paint
 
     public class MechanicalUnit
     {
-        internal MechanicalUnit()
-        {
-        }
-
         public DRAVEVIO.Robotics.Paint.PIB.Applicator ActiveApplicator { get; internal set; }
     }
 }

@@ -18,8 +18,7 @@ namespace DRAVEVIO.Robotics.Paint.TPU.Controls
 {
     public enum BorderFrame
     {
-        None,
-        Single
+        None
     }
 
     public enum RectangleStyle
@@ -116,7 +115,7 @@ namespace DRAVEVIO.Robotics.Paint.TPU.Controls
             private static void AddItems(TpuShortcutMenu menu, TpuShortcut parent, XmlNode node)
             {
                 foreach (XmlNode n in node.SelectNodes("Item"))
-                    AddItems(menu, menu.Add(parent, n.Attributes["ID"].Value, n.Attributes["Text"] != null ? n.Attributes["Text"].Value : n.Attributes["ID"].Value), n);
+                    AddItems(menu, menu.Add(parent, n.Attributes["ID"].Value, n.Attributes["Text"].Value), n);
             }
         }
     }
@@ -130,10 +129,7 @@ namespace DRAVEVIO.Robotics.Paint.TPU.Controls
         public enum enumScrollBars
         {
             None,
-            Neither = None,
-            Horizontal,
-            Vertical,
-            Both
+            Neither = None
         }
 
         public enumScrollBars ScrollBars { get; set; }
@@ -541,7 +537,6 @@ namespace DRAVEVIO.Robotics.Paint.TPU.Controls
     {
         internal StringAlignment _alignment = StringAlignment.Near;
         internal StringAlignment _lineAlignment = StringAlignment.Center;
-        internal BorderFrame _border;
 
         public StringAlignment Alignment
         {
@@ -553,10 +548,8 @@ namespace DRAVEVIO.Robotics.Paint.TPU.Controls
             set { _lineAlignment = value; Invalidate(); }
         }
 
-        public BorderFrame BorderFrame
-        {
-            set { _border = value; Invalidate(); }
-        }
+        /// <summary>No frame is drawn (the screens set None).</summary>
+        public BorderFrame BorderFrame { get; set; }
 
         protected override void OnTextChanged(EventArgs e)
         {
@@ -569,8 +562,6 @@ namespace DRAVEVIO.Robotics.Paint.TPU.Controls
             using (SolidBrush brush = new SolidBrush(Enabled ? ForeColor : Color.Gray))
             using (StringFormat sf = new StringFormat { Alignment = _alignment, LineAlignment = _lineAlignment })
                 e.Graphics.DrawString(Text, Font, brush, ClientRectangle, sf);
-            if (_border != BorderFrame.None)
-                e.Graphics.DrawRectangle(Pens.Gray, 0, 0, Width - 1, Height - 1);
         }
     }
 
@@ -640,12 +631,9 @@ namespace DRAVEVIO.Robotics.Paint.TPU.Controls
 
     #region Selector
 
-    public class ValidationEntry
+    public abstract class ValidationEntry
     {
-        internal virtual bool IsValid(string value)
-        {
-            return true;
-        }
+        internal abstract bool IsValid(string value);
     }
 
     public class ValidationRegularExpression : ValidationEntry
@@ -674,13 +662,12 @@ namespace DRAVEVIO.Robotics.Paint.TPU.Controls
         private string _value = string.Empty;
         private string _edit;
         private int _pos;
-        internal char[] _characters = "0123456789".ToCharArray();
+        internal char[] _characters;
 
         public List<ValidationEntry> ValidationEntries { get; } = new List<ValidationEntry>();
 
         public string Value
         {
-            get { return _value; }
             set
             {
                 _value = value ?? string.Empty;
@@ -815,8 +802,7 @@ namespace DRAVEVIO.Robotics.Paint.TPU.Controls
             get
             {
                 string s = Regex.Replace(_html, @"<br\s*/?>", "\n", RegexOptions.IgnoreCase);
-                s = Regex.Replace(s, "<[^>]*>", string.Empty);
-                return s.Replace("&lt;", "<").Replace("&gt;", ">").Replace("&nbsp;", " ").Replace("&amp;", "&");
+                return Regex.Replace(s, "<[^>]*>", string.Empty);
             }
         }
 
@@ -1178,7 +1164,7 @@ namespace DRAVEVIO.Robotics.Paint.TPU.Controls
         public object Tag { get; set; }
         public string Name { get; private set; }
         public string Type { get; private set; }
-        public object Value { get; private set; }
+        public object Value { get; }
         public SolidBrush BackgroundBrush { get; set; }
     }
 
@@ -1231,7 +1217,7 @@ namespace DRAVEVIO.Robotics.Paint.Controls.IO.FileServices
             get
             {
                 return _fs.GetFiles(_path)
-                    .Where(f => !f.IsDirectory && (_filters.Count == 0 || _filters.Any(x => f.Name.EndsWith("." + x._extension, StringComparison.OrdinalIgnoreCase))))
+                    .Where(f => !f.IsDirectory && _filters.Any(x => f.Name.EndsWith("." + x._extension, StringComparison.OrdinalIgnoreCase)))
                     .OrderBy(f => f.Name).ToList();
             }
         }
@@ -1259,15 +1245,10 @@ namespace DRAVEVIO.Robotics.Paint.TPU.Controls.Ips
     using ici.ips;
 
     /// <summary>Draws the attached purger: a cell with its state and purge timer.</summary>
-    public class TpuPurge : Control
+    public class TpuPurge : TpuControlBase
     {
         private Purger _purger;
         private int _timer;
-
-        public TpuPurge()
-        {
-            DoubleBuffered = true;
-        }
 
         /// <summary>Attaches the purger (null detaches) and follows its events.</summary>
         public void SetPurger(Purger purger)
@@ -1276,36 +1257,25 @@ namespace DRAVEVIO.Robotics.Paint.TPU.Controls.Ips
             {
                 _purger.PurgeStateChanged -= Purger_PurgeStateChanged;
                 _purger.PurgeTimerChanged -= Purger_Changed;
-                _purger.CfgTimeChanged -= Purger_Changed;
             }
             _purger = purger;
             if (_purger != null)
             {
-                _timer = _purger.CfgTime;
                 _purger.PurgeStateChanged += Purger_PurgeStateChanged;
                 _purger.PurgeTimerChanged += Purger_Changed;
-                _purger.CfgTimeChanged += Purger_Changed;
             }
-            Redraw();
+            TpuInvalidate();
         }
 
         private void Purger_PurgeStateChanged(PurgeState value)
         {
-            Redraw();
+            TpuInvalidate();
         }
 
         private void Purger_Changed(int value)
         {
             _timer = value;
-            Redraw();
-        }
-
-        private void Redraw()
-        {
-            if (IsHandleCreated && InvokeRequired)
-                BeginInvoke(new Handler(Invalidate));
-            else
-                Invalidate();
+            TpuInvalidate();
         }
 
         protected override void OnPaint(PaintEventArgs e)
@@ -1386,9 +1356,10 @@ namespace DRAVEVIO.Robotics.Paint.TPU.Controls.Charts
         public string Header { get; set; } = string.Empty;
         public string XAxisLabel { get; set; } = string.Empty;
         public string YAxisLabel { get; set; } = string.Empty;
-        public bool ShowHeader { get; set; } = true;
-        public bool ShowXAxisLabel { get; set; } = true;
-        public bool ShowYAxisLabel { get; set; } = true;
+        /// <summary>The header and the axis labels are always shown (the screens show them).</summary>
+        public bool ShowHeader { get; set; }
+        public bool ShowXAxisLabel { get; set; }
+        public bool ShowYAxisLabel { get; set; }
         public double Spacing { get; set; } = 30;
         public double XMin { get; set; }
         public double XMax { get; set; } = 100;
@@ -1421,20 +1392,17 @@ namespace DRAVEVIO.Robotics.Paint.TPU.Controls.Charts
                 g.Clear(BackColor);
                 if (AutoScale)
                     Fit();
-                float left = (float)Spacing + (ShowYAxisLabel ? 12 : 0), top = ShowHeader ? 18 : 6;
-                float bottom = Height - (ShowXAxisLabel ? 30 : 18), right = Width - 8;
+                float left = (float)Spacing + 12, top = 18;
+                float bottom = Height - 30, right = Width - 8;
                 RectangleF area = new RectangleF(left, top, Math.Max(1, right - left), Math.Max(1, bottom - top));
                 Func<double, double, PointF> map = (x, y) => new PointF(
                     area.Left + (float)((x - XMin) / (XMax - XMin == 0 ? 1 : XMax - XMin) * area.Width),
                     area.Bottom - (float)((y - YMin) / (YMax - YMin == 0 ? 1 : YMax - YMin) * area.Height));
                 using (StringFormat center = new StringFormat { Alignment = StringAlignment.Center })
                 {
-                    if (ShowHeader)
-                        g.DrawString(Header, Font, Brushes.Black, new RectangleF(0, 2, Width, 16), center);
-                    if (ShowXAxisLabel)
-                        g.DrawString(XAxisLabel, Font, Brushes.Black, new RectangleF(area.Left, Height - 14, area.Width, 14), center);
-                    if (ShowYAxisLabel)
-                        g.DrawString(YAxisLabel, Font, Brushes.Black, 0, top - 14);
+                    g.DrawString(Header, Font, Brushes.Black, new RectangleF(0, 2, Width, 16), center);
+                    g.DrawString(XAxisLabel, Font, Brushes.Black, new RectangleF(area.Left, Height - 14, area.Width, 14), center);
+                    g.DrawString(YAxisLabel, Font, Brushes.Black, 0, top - 14);
                     g.DrawString(Format(XMin), Font, Brushes.Gray, area.Left - 10, area.Bottom + 2);
                     g.DrawString(Format(XMax), Font, Brushes.Gray, new RectangleF(area.Right - 60, area.Bottom + 2, 60, 14), new StringFormat { Alignment = StringAlignment.Far });
                     g.DrawString(Format(YMin), Font, Brushes.Gray, new RectangleF(0, area.Bottom - 12, left - 2, 14), new StringFormat { Alignment = StringAlignment.Far });

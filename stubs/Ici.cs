@@ -11,7 +11,6 @@ using System.Collections.Generic;
 using System.Globalization;
 using System.IO;
 using System.Linq;
-using System.Text;
 using System.Text.RegularExpressions;
 using System.Threading;
 using System.Xml.Linq;
@@ -22,7 +21,6 @@ namespace ici
 {
     public enum NodeState
     {
-        Unknown,
         Booting,
         Active,
         Offline
@@ -50,7 +48,6 @@ namespace ici
 
     public class IciPort
     {
-        public string Name { get; internal set; }
         public List<IciNode> AttachedNodes { get; } = new List<IciNode>();
     }
 
@@ -100,11 +97,11 @@ namespace ici
 
         #region Properties
 
-        internal static List<Device> Devices { get; private set; } = new List<Device>();
+        internal static List<Device> Devices { get; private set; }
         internal static IciNode MainNode { get; private set; }
         /// <summary>Null when the model has no &lt;purger&gt; element.</summary>
         internal static Purger Purger { get; private set; }
-        internal static List<Calibrator> Calibrators { get; private set; } = new List<Calibrator>();
+        internal static List<Calibrator> Calibrators { get; private set; }
         /// <summary>Every calibration, in the model's order.</summary>
         internal static List<Calibration> Calibrations { get; private set; } = new List<Calibration>();
         /// <summary>The PIB's files, in the model's files folder.</summary>
@@ -130,7 +127,7 @@ namespace ici
                 ReadModules(client, root.Element("client"));
 
                 // The top nodes are attached to the client node through its one port.
-                IciPort port = new IciPort { Name = "LAN" };
+                IciPort port = new IciPort();
                 client.AttachedPorts.Add(port);
                 foreach (XElement x in root.Elements("node"))
                 {
@@ -206,7 +203,7 @@ namespace ici
 
             foreach (XElement p in x.Elements("port"))
             {
-                IciPort port = new IciPort { Name = Str(p, "name", string.Empty) };
+                IciPort port = new IciPort();
                 node.AttachedPorts.Add(port);
                 foreach (XElement n in p.Elements("node"))
                 {
@@ -364,32 +361,9 @@ namespace ici
             return value.ToString("0.###", CultureInfo.InvariantCulture);
         }
 
-        internal static void StartThread(string name, ThreadStart start)
+        internal static void StartThread(string name, Action start)
         {
-            new Thread(() =>
-            {
-                try
-                {
-                    start();
-                }
-                catch (Exception ex)
-                {
-                    Log.Exception(ex);
-                }
-            }) { IsBackground = true, Name = name }.Start();
-        }
-
-        /// <summary>Calls a handler of a device event; a failing handler is logged.</summary>
-        internal static void Raise(Action call)
-        {
-            try
-            {
-                call();
-            }
-            catch (Exception ex)
-            {
-                Log.Exception(ex);
-            }
+            new Thread(() => Log.Run(start)) { IsBackground = true, Name = name }.Start();
         }
 
         private static Version VersionOf(string text)
@@ -462,7 +436,7 @@ namespace ici.ips
                 }
                 foreach (IciNode node in reported)
                 {
-                    IciModel.Raise(() => value(node, node.BootState));
+                    Log.Run(() => value(node, node.BootState));
                 }
             }
             remove
@@ -504,7 +478,7 @@ namespace ici.ips
             }
             if (handler != null)
             {
-                IciModel.Raise(() => handler(node, old));
+                Log.Run(() => handler(node, old));
             }
         }
     }
@@ -554,11 +528,10 @@ namespace ici.ips
         private readonly object _lock = new object();
         private readonly ManualResetEvent _stop = new ManualResetEvent(false);
         private readonly int _tick;
-        private Handler<int> _cfgTimeChanged;
         private Handler<PurgeState> _purgeStateChanged;
         private Handler<int> _purgeTimerChanged;
         private PurgeState _purgeState;
-        private int _cfgTime;
+        private readonly int _cfgTime;
         private int _purgeTimer;
 
         #endregion
@@ -575,19 +548,19 @@ namespace ici.ips
 
         public event Handler<int> CfgTimeChanged
         {
-            add { lock (_lock) _cfgTimeChanged += value; IciModel.Raise(() => value(CfgTime)); }
-            remove { lock (_lock) _cfgTimeChanged -= value; }
+            add { Log.Run(() => value(CfgTime)); }
+            remove { }
         }
 
         public event Handler<PurgeState> PurgeStateChanged
         {
-            add { lock (_lock) _purgeStateChanged += value; IciModel.Raise(() => value(PurgeState)); }
+            add { lock (_lock) _purgeStateChanged += value; Log.Run(() => value(PurgeState)); }
             remove { lock (_lock) _purgeStateChanged -= value; }
         }
 
         public event Handler<int> PurgeTimerChanged
         {
-            add { lock (_lock) _purgeTimerChanged += value; IciModel.Raise(() => value(PurgeTimer)); }
+            add { lock (_lock) _purgeTimerChanged += value; Log.Run(() => value(PurgeTimer)); }
             remove { lock (_lock) _purgeTimerChanged -= value; }
         }
 
@@ -601,21 +574,20 @@ namespace ici.ips
         public PurgeState PurgeState
         {
             get { return _purgeState; }
-            internal set { Handler<PurgeState> h; lock (_lock) { _purgeState = value; h = _purgeStateChanged; } if (h != null) IciModel.Raise(() => h(value)); }
+            internal set { Handler<PurgeState> h; lock (_lock) { _purgeState = value; h = _purgeStateChanged; } if (h != null) Log.Run(() => h(value)); }
         }
 
-        /// <summary>The configured purge time; setting it raises CfgTimeChanged.</summary>
+        /// <summary>The configured purge time; it does not change after load.</summary>
         public int CfgTime
         {
             get { return _cfgTime; }
-            internal set { Handler<int> h; lock (_lock) { _cfgTime = value; h = _cfgTimeChanged; } if (h != null) IciModel.Raise(() => h(value)); }
         }
 
         /// <summary>The purge time left.</summary>
         internal int PurgeTimer
         {
             get { return _purgeTimer; }
-            set { Handler<int> h; lock (_lock) { _purgeTimer = value; h = _purgeTimerChanged; } if (h != null) IciModel.Raise(() => h(value)); }
+            set { Handler<int> h; lock (_lock) { _purgeTimer = value; h = _purgeTimerChanged; } if (h != null) Log.Run(() => h(value)); }
         }
 
         #endregion
@@ -849,7 +821,7 @@ namespace ici.ips
             ChangedEventHandler<Calibration> handler = OnProgress;
             if (handler != null)
             {
-                IciModel.Raise(() => handler(this));
+                Log.Run(() => handler(this));
             }
         }
 
@@ -876,10 +848,10 @@ namespace ici.ips
 
         public string Name { get; internal set; }
         public string Path { get; internal set; }
-        public Signal[] Signals { get; internal set; } = new Signal[0];
-        public Parameter[] Parameters { get; internal set; } = new Parameter[0];
-        public XYCurve[] Curves { get; internal set; } = new XYCurve[0];
-        public DeviceConnection[] Children { get; internal set; } = new DeviceConnection[0];
+        public Signal[] Signals { get; internal set; }
+        public Parameter[] Parameters { get; internal set; }
+        public XYCurve[] Curves { get; internal set; }
+        public DeviceConnection[] Children { get; internal set; }
         public DeviceStatus Status { get; internal set; }
         public string StatusText { get; internal set; }
 
@@ -994,7 +966,7 @@ namespace ici.ips
     {
         public static event ChangedEventHandler<XYCurve> CurveChanged;
 
-        public float[] Points { get; internal set; } = new float[0];
+        public float[] Points { get; internal set; }
         public float Step { get; internal set; }
         public float MinX { get; internal set; }
 
@@ -1003,7 +975,7 @@ namespace ici.ips
             ChangedEventHandler<XYCurve> handler = CurveChanged;
             if (handler != null)
             {
-                IciModel.Raise(() => handler(curve));
+                Log.Run(() => handler(curve));
             }
         }
     }

@@ -50,9 +50,6 @@ namespace DRAVEVIO.Robotics.Paint.TPU
     {
         /// <summary>True while the screen may be used.</summary>
         bool Holds { get; }
-
-        /// <summary>Raised when Holds may have changed, on any thread.</summary>
-        event Handler Changed;
     }
 
     #region TpuControlBase
@@ -263,7 +260,8 @@ namespace DRAVEVIO.Robotics.Paint.TPU
         public void EnableView(bool enable)
         {
             _viewEnabled = enable;
-            UpdateView();
+            if (_pendant != null)
+                _pendant.Post(() => { Enabled = ViewEnabled; _pendant.Refresh(this); });
         }
 
         public void SetWindowTitle(string title)
@@ -277,8 +275,6 @@ namespace DRAVEVIO.Robotics.Paint.TPU
         {
             lock (_accessibility)
                 _accessibility.Add(handler);
-            handler.Changed += UpdateView;
-            UpdateView();
         }
 
         public void TpuShowMessage(string text)
@@ -358,14 +354,6 @@ namespace DRAVEVIO.Robotics.Paint.TPU
             }
         }
 
-        private void UpdateView()
-        {
-            if (_pendant != null)
-                _pendant.Post(() => { Enabled = ViewEnabled; _pendant.Refresh(this); });
-            else if (!IsHandleCreated)
-                Enabled = ViewEnabled;
-        }
-
         internal IEnumerable<TpuControlBase> Focusables()
         {
             return Descendants(this).OfType<TpuControlBase>().Where(c => c.TpuFocusable && c.Visible && c.Enabled);
@@ -418,7 +406,7 @@ namespace DRAVEVIO.Robotics.Paint.TPU
     /// <summary>
     /// The window manager and its pendant window. It opens screens, stacks internal windows, runs
     /// their jobs on one worker thread and shows their popups. Tests drive it through Open, Press,
-    /// Down, Up, Key, Close and WaitIdle; every call is safe from any thread.
+    /// Key, Close and WaitIdle; every call is safe from any thread.
     /// </summary>
     public class TpuPendant : ITpuApplication
     {
@@ -486,18 +474,6 @@ namespace DRAVEVIO.Robotics.Paint.TPU
         public void Press(string id)
         {
             Ui(() => _form.Command(id, 7));
-        }
-
-        /// <summary>Holds a shortcut down (OnCommnadDown).</summary>
-        public void Down(string id)
-        {
-            Ui(() => _form.Command(id, 1));
-        }
-
-        /// <summary>Releases a held shortcut (OnCommnadUp).</summary>
-        public void Up(string id)
-        {
-            Ui(() => _form.Command(id, 2));
         }
 
         /// <summary>A key of the pendant's keyboard, given to the focused control of the top window.</summary>
@@ -663,17 +639,7 @@ namespace DRAVEVIO.Robotics.Paint.TPU
         /// <summary>Runs the action later on the UI thread.</summary>
         internal void Post(Action action)
         {
-            _ui.BeginInvoke(new Action(() =>
-            {
-                try
-                {
-                    action();
-                }
-                catch (Exception ex)
-                {
-                    Log.Exception(ex);
-                }
-            }));
+            _ui.BeginInvoke(new Action(() => Log.Run(action)));
         }
 
         private static void Ui(Action action)
@@ -740,14 +706,7 @@ namespace DRAVEVIO.Robotics.Paint.TPU
                         job = _jobs.Dequeue();
                         _running = 1;
                     }
-                    try
-                    {
-                        job();
-                    }
-                    catch (Exception ex)
-                    {
-                        Log.Exception(ex);
-                    }
+                    Log.Run(job);
                     lock (_jobs)
                     {
                         _running = 0;
@@ -959,7 +918,7 @@ namespace DRAVEVIO.Robotics.Paint.TPU.Screens.SystemInfo
 
 namespace DRAVEVIO.Robotics.Paint.TPU.Screens.RobotBase
 {
-    /// <summary>A condition on the controller; Changed follows the controller's changes.</summary>
+    /// <summary>A condition on the controller.</summary>
     public abstract class AccessibilityControllerCondition : IAccessibilityHandler
     {
         private readonly Func<IrcController, bool> _holds;
@@ -969,15 +928,12 @@ namespace DRAVEVIO.Robotics.Paint.TPU.Screens.RobotBase
         {
             _controller = controller;
             _holds = holds;
-            controller.Changed += c => Changed?.Invoke();
         }
 
         public bool Holds
         {
             get { return _holds(_controller); }
         }
-
-        public event Handler Changed;
     }
 
     /// <summary>Holds while the controller is not in the given mode.</summary>
@@ -1004,10 +960,6 @@ namespace DRAVEVIO.Robotics.Paint.TPU.Screens.Paint.Base
     /// <summary>Base of the paint screens: the board, the controller and the paint controller.</summary>
     public class TpuWindowBasePaint : TpuWindowBase
     {
-        public TpuWindowBasePaint()
-        {
-        }
-
         public static PibBoard PIB
         {
             get { return PibBoard.Instance; }

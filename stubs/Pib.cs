@@ -8,7 +8,6 @@
 // (the PIB's root); a leading '/' is optional, '\' is read as '/', '..' is refused. FileInfo.FullPath
 // is always written "/folder/file" (e.g. "/Brush1/Table1.bt"). Device.Path is the device's folder.
 using System;
-using System.Collections;
 using System.Collections.Generic;
 using System.Globalization;
 using System.Linq;
@@ -26,12 +25,6 @@ namespace DRAVEVIO.Robotics.Paint.PIB
 {
     public class PIB
     {
-        private static readonly object _loadLock = new object();
-
-        internal PIB()
-        {
-        }
-
         public static PIB Instance { get; private set; }
 
         #region Loading
@@ -39,58 +32,55 @@ namespace DRAVEVIO.Robotics.Paint.PIB
         /// <summary>Loads the device model file: the board, its IPS nodes and the controller.</summary>
         public static PIB Load(string modelFile)
         {
-            lock (_loadLock)
+            string fullName = SysIO.Path.GetFullPath(modelFile);
+            XElement root = XDocument.Load(fullName).Root;
+            // The files folder is named relative to the model file; "Files" when not named.
+            string filesFolder = SysIO.Path.GetFullPath(SysIO.Path.Combine(SysIO.Path.GetDirectoryName(fullName), ici.IciModel.Str(root, "files", "Files")));
+
+            ici.IciModel.Load(root, filesFolder);
+
+            PIB pib = new PIB();
+            pib.FileServices = ici.IciModel.Files;
+
+            pib.IPS = new IpsManager();
+            pib.IPS.MainNode = ici.IciModel.MainNode;
+            pib.IPS.Purger = ici.IciModel.Purger;
+            pib.IPS.Calibrators.AddRange(ici.IciModel.Calibrators);
+            pib.IPS.Devices.AddRange(ici.IciModel.Devices);
+
+            pib.Applicators = root.Elements("applicator").Select(x => Applicator.FromModel(x)).ToArray();
+
+            // The first brush device is the active one.
+            pib.ActiveBrushDevice = root.Elements("brushdevice").Select(x => BrushDevice.FromModel(x, pib)).FirstOrDefault();
+
+            pib.Network = new PibNetwork();
+            foreach (XElement x in root.Elements("adapter"))
             {
-                string fullName = SysIO.Path.GetFullPath(modelFile);
-                XElement root = XDocument.Load(fullName).Root;
-                // The files folder is named relative to the model file; "Files" when not named.
-                string filesFolder = SysIO.Path.GetFullPath(SysIO.Path.Combine(SysIO.Path.GetDirectoryName(fullName), ici.IciModel.Str(root, "files", "Files")));
-
-                ici.IciModel.Load(root, filesFolder);
-
-                PIB pib = new PIB();
-                pib.FileServices = ici.IciModel.Files;
-
-                pib.IPS = new IpsManager();
-                pib.IPS.MainNode = ici.IciModel.MainNode;
-                pib.IPS.Purger = ici.IciModel.Purger;
-                pib.IPS.Calibrators.AddRange(ici.IciModel.Calibrators);
-                pib.IPS.Devices.AddRange(ici.IciModel.Devices);
-
-                pib.Applicators = root.Elements("applicator").Select(x => Applicator.FromModel(x, pib)).ToArray();
-
-                // The first brush device is the active one.
-                pib.ActiveBrushDevice = root.Elements("brushdevice").Select(x => BrushDevice.FromModel(x, pib)).FirstOrDefault();
-
-                pib.Network = new PibNetwork();
-                foreach (XElement x in root.Elements("adapter"))
-                {
-                    Adapter adapter = Adapter.FromModel(x, pib.FileServices);
-                    adapter.BuildAdapter();
-                    pib.Network.Adapters.Add(adapter);
-                }
-
-                pib.Util = new PibUtil();
-                pib.Util.Idrive = new IdriveUtil();
-                foreach (XElement x in root.Elements("idrive"))
-                {
-                    pib.Util.Idrive.Add((uint)ici.IciModel.Dbl(x, "macId", 0), ici.IciModel.Str(x, "serial", string.Empty));
-                }
-
-                pib.Parameters = new PibParameters(pib);
-
-                DRAVEVIO.Robotics.Paint.Controller.IRC5.Controller.Load(root.Element("controller"), pib.Applicators.FirstOrDefault());
-
-                Instance = pib;
-                return pib;
+                Adapter adapter = Adapter.FromModel(x, pib.FileServices);
+                adapter.BuildAdapter();
+                pib.Network.Adapters.Add(adapter);
             }
+
+            pib.Util = new PibUtil();
+            pib.Util.Idrive = new IdriveUtil();
+            foreach (XElement x in root.Elements("idrive"))
+            {
+                pib.Util.Idrive.Add((uint)ici.IciModel.Dbl(x, "macId", 0), ici.IciModel.Str(x, "serial", string.Empty));
+            }
+
+            pib.Parameters = new PibParameters(pib);
+
+            DRAVEVIO.Robotics.Paint.Controller.IRC5.Controller.Load(root.Element("controller"), pib.Applicators.FirstOrDefault());
+
+            Instance = pib;
+            return pib;
         }
 
         #endregion
 
         public IpsManager IPS { get; internal set; }
         public BrushDevice ActiveBrushDevice { get; internal set; }
-        public Applicator[] Applicators { get; internal set; } = new Applicator[0];
+        public Applicator[] Applicators { get; internal set; }
         public PibNetwork Network { get; internal set; }
         public PibParameters Parameters { get; internal set; }
         public PibUtil Util { get; internal set; }
@@ -105,22 +95,6 @@ namespace DRAVEVIO.Robotics.Paint.PIB
         public ici.ips.Purger Purger { get; internal set; }
         public List<ici.ips.Calibrator> Calibrators { get; } = new List<ici.ips.Calibrator>();
         public List<ici.ips.Device> Devices { get; } = new List<ici.ips.Device>();
-
-        internal IpsManager()
-        {
-        }
-
-        /// <summary>Changes a node's state and raises OnStateChange when it differs.</summary>
-        internal void SetNodeState(ici.IciNode node, ici.NodeState state)
-        {
-            ici.NodeState old = node.State;
-            if (old == state)
-            {
-                return;
-            }
-            node.State = state;
-            OnStateChange?.Invoke(node, state, old);
-        }
     }
 
     public class PibNetwork
@@ -160,10 +134,6 @@ namespace DRAVEVIO.Robotics.Paint.PIB
     public class IdriveUtil
     {
         private readonly List<IdriveNode> _nodes = new List<IdriveNode>();
-
-        internal IdriveUtil()
-        {
-        }
 
         public IdriveNode[] GetIdrives()
         {
@@ -206,16 +176,10 @@ namespace DRAVEVIO.Robotics.Paint.PIB
         /// <summary>Steps up and as many down of the ramp.</summary>
         internal const int RampSteps = 20;
 
-        private readonly object _calibrationLock = new object();
         private bool _enabled;
 
         public event Handler<Applicator, bool> EnabledChanged;
 
-        internal Applicator()
-        {
-        }
-
-        public string Name { get; internal set; }
         public ici.ips.Device IPSDevice { get; internal set; }
 
         public bool Enabled
@@ -229,10 +193,9 @@ namespace DRAVEVIO.Robotics.Paint.PIB
         /// <summary>True when the model marks the rotation sensor failed.</summary>
         internal bool SensorFailed { get; set; }
 
-        internal static Applicator FromModel(XElement x, PIB pib)
+        internal static Applicator FromModel(XElement x)
         {
             Applicator appl = new Applicator();
-            appl.Name = ici.IciModel.Str(x, "name", string.Empty);
             appl._enabled = ici.IciModel.Bool(x, "enabled", true);
             appl.SensorFailed = ici.IciModel.Bool(x, "sensorFailed", false);
             appl.IPSDevice = ici.IciModel.FindDevice(ici.IciModel.Str(x, "device", null));
@@ -284,34 +247,31 @@ namespace DRAVEVIO.Robotics.Paint.PIB
                     return -6;
                 }
 
-                lock (_calibrationLock)
+                ici.ips.Signal setPoint = DRAVEVIO.Robotics.Paint.IPS.Util.Util.FindSignal(device.Signals, "SetPoint");
+                ici.ips.Signal actual = DRAVEVIO.Robotics.Paint.IPS.Util.Util.FindSignal(device.Signals, "Actual");
+                double min = ToDouble(DRAVEVIO.Robotics.Paint.IPS.Util.Util.FindParameter(device.Parameters, "MinVal"), 0);
+                double max = ToDouble(DRAVEVIO.Robotics.Paint.IPS.Util.Util.FindParameter(device.Parameters, "MaxVal"), min + 100);
+
+                // The ramp stays inside the open range: from 10 % to 90 % of it and back.
+                double low = min + (max - min) * 0.1;
+                double high = min + (max - min) * 0.9;
+                double speed = ToDouble(actual, low);
+
+                for (int i = 0; i <= 2 * RampSteps; i++)
                 {
-                    ici.ips.Signal setPoint = DRAVEVIO.Robotics.Paint.IPS.Util.Util.FindSignal(device.Signals, "SetPoint");
-                    ici.ips.Signal actual = DRAVEVIO.Robotics.Paint.IPS.Util.Util.FindSignal(device.Signals, "Actual");
-                    double min = ToDouble(DRAVEVIO.Robotics.Paint.IPS.Util.Util.FindParameter(device.Parameters, "MinVal"), 0);
-                    double max = ToDouble(DRAVEVIO.Robotics.Paint.IPS.Util.Util.FindParameter(device.Parameters, "MaxVal"), min + 100);
-
-                    // The ramp stays inside the open range: from 10 % to 90 % of it and back.
-                    double low = min + (max - min) * 0.1;
-                    double high = min + (max - min) * 0.9;
-                    double speed = ToDouble(actual, low);
-
-                    for (int i = 0; i <= 2 * RampSteps; i++)
+                    int step = i <= RampSteps ? i : 2 * RampSteps - i;
+                    double sp = low + (high - low) * step / RampSteps;
+                    if (setPoint != null)
                     {
-                        int step = i <= RampSteps ? i : 2 * RampSteps - i;
-                        double sp = low + (high - low) * step / RampSteps;
-                        if (setPoint != null)
-                        {
-                            setPoint.Value = sp;
-                        }
-                        // A failed sensor reports no speed change.
-                        if (actual != null && !SensorFailed)
-                        {
-                            speed += (sp - speed) * 0.5;
-                            actual.Value = speed;
-                        }
-                        Thread.Sleep(RampStepTime);
+                        setPoint.Value = sp;
                     }
+                    // A failed sensor reports no speed change.
+                    if (actual != null && !SensorFailed)
+                    {
+                        speed += (sp - speed) * 0.5;
+                        actual.Value = speed;
+                    }
+                    Thread.Sleep(RampStepTime);
                 }
                 return SensorFailed ? -1 : 0;
             }
@@ -347,14 +307,10 @@ namespace DRAVEVIO.Robotics.Paint.PIB
 
     public class BrushDevice
     {
-        internal BrushDevice()
-        {
-        }
-
         public PIB PIB { get; internal set; }
         public string Name { get; internal set; }
         public ici.ips.Device Device { get; internal set; }
-        public BrushChannelInfo[] BrushChannelsInfo { get; internal set; } = new BrushChannelInfo[0];
+        public BrushChannelInfo[] BrushChannelsInfo { get; internal set; }
         public int BrushTable { get; set; }
         public int BrushNumber { get; set; }
 
@@ -444,10 +400,6 @@ namespace DRAVEVIO.Robotics.Paint.PIB
     {
         public event Handler<BrushChannelInfo> OnBrushFactorChanged;
 
-        internal BrushChannelInfo()
-        {
-        }
-
         public string Name { get; internal set; }
         public BrushOffset BrushOffset { get; internal set; }
         public double Min { get; internal set; }
@@ -464,16 +416,12 @@ namespace DRAVEVIO.Robotics.Paint.PIB
 
     public class BrushOffset
     {
-        internal BrushOffset()
-        {
-        }
-
         public double Value { get; internal set; }
         public string Unit { get; internal set; }
     }
 
     /// <summary>A brush table file: one brush a line, one value per channel in channel order.</summary>
-    public class BrushTable : IEnumerable<Brush>
+    public class BrushTable
     {
         private readonly List<Brush> _brushes = new List<Brush>();
         private readonly BrushDevice _device;
@@ -550,7 +498,7 @@ namespace DRAVEVIO.Robotics.Paint.PIB
         internal static string Format(BrushTable table)
         {
             StringBuilder sb = new StringBuilder();
-            foreach (Brush brush in table)
+            foreach (Brush brush in table._brushes)
             {
                 sb.Append(string.Join(" ", brush.Data.Select(d => d.Value.ToString("R", CultureInfo.InvariantCulture))));
                 sb.Append('\n');
@@ -558,23 +506,15 @@ namespace DRAVEVIO.Robotics.Paint.PIB
             return sb.ToString();
         }
 
+        /// <summary>The brushes, for foreach.</summary>
         public IEnumerator<Brush> GetEnumerator()
         {
             return _brushes.GetEnumerator();
-        }
-
-        IEnumerator IEnumerable.GetEnumerator()
-        {
-            return GetEnumerator();
         }
     }
 
     public class Brush
     {
-        internal Brush()
-        {
-        }
-
         public BrushData[] Data { get; internal set; }
     }
 
@@ -615,10 +555,6 @@ namespace DRAVEVIO.Robotics.Paint.IO.FileServices
     /// <summary>A file on the PIB.</summary>
     public class File
     {
-        internal File()
-        {
-        }
-
         /// <summary>Its PIB path, "/folder/file".</summary>
         internal string Path { get; set; }
         internal bool IsDirectory { get; set; }
@@ -626,10 +562,6 @@ namespace DRAVEVIO.Robotics.Paint.IO.FileServices
 
     public class FileInfo
     {
-        internal FileInfo()
-        {
-        }
-
         public static FileInfo From(File file)
         {
             return new FileInfo { FullPath = file.Path, Name = file.Path.Substring(file.Path.LastIndexOf('/') + 1), IsDirectory = file.IsDirectory };
@@ -738,7 +670,7 @@ namespace DRAVEVIO.Robotics.Paint.IO.FileServices
             return false;
         }
 
-        /// <summary>The entries of a folder on the PIB (folders first, each sorted by name).</summary>
+        /// <summary>The files of a folder on the PIB.</summary>
         public FileInfo[] GetFiles(string path)
         {
             string local = Local(path);
@@ -747,10 +679,7 @@ namespace DRAVEVIO.Robotics.Paint.IO.FileServices
                 return new FileInfo[0];
             }
             string folder = Normalize(path).TrimEnd('/');
-            return SysIO.Directory.GetDirectories(local).OrderBy(d => d, StringComparer.Ordinal).Select(d => new FileInfo { Name = SysIO.Path.GetFileName(d), IsDirectory = true })
-                .Concat(SysIO.Directory.GetFiles(local).OrderBy(f => f, StringComparer.Ordinal).Select(f => new FileInfo { Name = SysIO.Path.GetFileName(f) }))
-                .Select(f => { f.FullPath = folder + "/" + f.Name; return f; })
-                .ToArray();
+            return SysIO.Directory.GetFiles(local).Select(f => new FileInfo { Name = SysIO.Path.GetFileName(f), FullPath = folder + "/" + SysIO.Path.GetFileName(f) }).ToArray();
         }
 
         /// <summary>The text of a file, or null when it is absent or cannot be read.</summary>
@@ -830,10 +759,6 @@ namespace DRAVEVIO.Robotics.Paint.IPS.Util
         private IPAddress _gateway;
         private FileService _files;
         private string _modelSettings;
-
-        internal Adapter()
-        {
-        }
 
         public string Name { get; internal set; }
 
