@@ -147,7 +147,7 @@ namespace DRAVEVIO.Robotics.Paint.TPU.Controls
 
         public TpuGrid()
         {
-            Items = new TpuGridItems();
+            Items = new TpuGridItems(this);
             Background = Color.White;
         }
 
@@ -186,12 +186,18 @@ namespace DRAVEVIO.Robotics.Paint.TPU.Controls
             }
         }
 
-        /// <summary>The cells of a grid, by column and row.</summary>
+        /// <summary>The cells of a grid, by column and row; clearing and adding rows redraw the grid.</summary>
         public class TpuGridItems
         {
+            private readonly TpuGrid _grid;
             private readonly List<TpuGridItem[]> _rows = new List<TpuGridItem[]>();
             private readonly List<TpuGridColumnInfo> _columnInfos = new List<TpuGridColumnInfo>();
             private int _columns;
+
+            internal TpuGridItems(TpuGrid grid)
+            {
+                _grid = grid;
+            }
 
             /// <summary>The cell, or null outside the grid.</summary>
             public TpuGridItem this[int column, int row]
@@ -217,6 +223,7 @@ namespace DRAVEVIO.Robotics.Paint.TPU.Controls
             {
                 lock (_rows)
                     _rows.Clear();
+                _grid.TpuInvalidate();
             }
 
             public void SetSize(int columns, int rows)
@@ -249,11 +256,14 @@ namespace DRAVEVIO.Robotics.Paint.TPU.Controls
             /// <summary>Adds an empty row; returns the new row count.</summary>
             public int AddRow()
             {
+                int rows;
                 lock (_rows)
                 {
                     _rows.Add(Fill(new TpuGridItem[_columns]));
-                    return _rows.Count;
+                    rows = _rows.Count;
                 }
+                _grid.TpuInvalidate();
+                return rows;
             }
 
             public void TruncRows(int rowsToKeep)
@@ -277,13 +287,13 @@ namespace DRAVEVIO.Robotics.Paint.TPU.Controls
         public int Column
         {
             get { return _column; }
-            set { _column = value; TpuInvalidate(); }
+            set { SetCursor(value, _row); }
         }
 
         public int Row
         {
             get { return _row; }
-            set { _row = value; TpuInvalidate(); }
+            set { SetCursor(_column, value); }
         }
 
         public int ColumnsHeader { get; set; }
@@ -344,17 +354,24 @@ namespace DRAVEVIO.Robotics.Paint.TPU.Controls
             return true;
         }
 
-        /// <summary>Moves the cursor within the data cells and tells OnCursorChanged.</summary>
+        /// <summary>Moves the cursor within the data cells.</summary>
         private void MoveTo(int column, int row)
         {
             column = Math.Max(ColumnsHeader, Math.Min(column, Items.Columns - 1));
             row = Math.Max(RowsHeader, Math.Min(row, Items.Rows - 1));
-            if (column < 0 || row < 0 || (column == _column && row == _row))
-                return;
+            if (column >= 0 && row >= 0)
+                SetCursor(column, row);
+        }
+
+        /// <summary>Puts the cursor on the cell and tells OnCursorChanged when it moved, whoever moves it.</summary>
+        private void SetCursor(int column, int row)
+        {
+            bool moved = column != _column || row != _row;
             _column = column;
             _row = row;
-            Invalidate();
-            OnCursorChanged?.Invoke(new System.Drawing.Point(_column, _row));
+            TpuInvalidate();
+            if (moved)
+                OnCursorChanged?.Invoke(new System.Drawing.Point(_column, _row));
         }
 
         protected override void OnMouseDown(MouseEventArgs e)
@@ -785,10 +802,15 @@ namespace DRAVEVIO.Robotics.Paint.TPU.Controls
 
     #region HTML viewer and message box
 
-    /// <summary>Shows simple HTML: the tags are dropped, &lt;br&gt; breaks the line.</summary>
+    /// <summary>
+    /// Shows simple HTML: the tags are dropped, &lt;br&gt; breaks the line. Up and Down scroll a
+    /// text longer than the viewer by a line.
+    /// </summary>
     public class TpuHtmlViewer : TpuControlBase
     {
         private string _html = string.Empty;
+        private int _scroll;
+        private int _maxScroll;
 
         public string Html
         {
@@ -806,10 +828,31 @@ namespace DRAVEVIO.Robotics.Paint.TPU.Controls
             }
         }
 
+        internal override bool TpuFocusable
+        {
+            get { return true; }
+        }
+
+        internal override bool TpuKey(Keys key)
+        {
+            if (key != Keys.Up && key != Keys.Down)
+                return false;
+            _scroll = Math.Max(0, Math.Min(_scroll + (key == Keys.Down ? 1 : -1), _maxScroll));
+            Invalidate();
+            return true;
+        }
+
         protected override void OnPaint(PaintEventArgs e)
         {
-            e.Graphics.Clear(BackColor);
-            e.Graphics.DrawString(PlainText, Font, Brushes.Black, new RectangleF(2, 2, Width - 4, Height - 4));
+            Graphics g = e.Graphics;
+            g.Clear(BackColor);
+            string text = PlainText;
+            float line = Font.GetHeight(g);
+            // The lines past the viewer's height can be scrolled into view.
+            _maxScroll = Math.Max(0, (int)Math.Ceiling((g.MeasureString(text, Font, Width - 4).Height - (Height - 4)) / line));
+            _scroll = Math.Min(_scroll, _maxScroll);
+            g.SetClip(new RectangleF(2, 2, Width - 4, Height - 4));
+            g.DrawString(text, Font, Brushes.Black, new RectangleF(2, 2 - _scroll * line, Width - 4, Height - 4 + _scroll * line));
         }
     }
 
@@ -991,14 +1034,16 @@ namespace DRAVEVIO.Robotics.Paint.TPU.Controls
             get { return _value; }
         }
 
+        /// <summary>The value's text; a value that is a float (a calibration argument) as the float's shortest text.</summary>
         internal override string Initial
         {
-            get { return _value.ToString(CultureInfo.InvariantCulture); }
+            get { return (double)(float)_value == _value ? ((float)_value).ToString("R", CultureInfo.InvariantCulture) : _value.ToString(CultureInfo.InvariantCulture); }
         }
 
+        /// <summary>Takes the typed number; the shown text accepted unchanged keeps the value as it was.</summary>
         internal override bool Accept(string answer)
         {
-            return double.TryParse(answer.Replace(',', '.'), NumberStyles.Float, CultureInfo.InvariantCulture, out _value);
+            return answer == Initial || double.TryParse(answer.Replace(',', '.'), NumberStyles.Float, CultureInfo.InvariantCulture, out _value);
         }
     }
 

@@ -656,10 +656,11 @@ namespace ici.ips
     {
         public string Name { get; internal set; }
 
-        /// <summary>This calibrator's calibrations of the devices on that node.</summary>
+        /// <summary>This calibrator's calibrations of the devices on that node and on the nodes attached below it.</summary>
         public IEnumerable<Calibration> GetCalibrations(IciNode node)
         {
-            return IciModel.Calibrations.Where(c => c.Calibrator == this && c.Device.Node == node).ToArray();
+            return IciModel.Calibrations.Where(c => c.Calibrator == this && (c.Device.Node == node ||
+                (node != null && c.Device.Node != null && c.Device.Node.FullAddress.StartsWith(node.FullAddress + "/", StringComparison.Ordinal)))).ToArray();
         }
     }
 

@@ -774,13 +774,11 @@ namespace DRAVEVIO.Robotics.Paint.TPU
                 get { return _title.Text; }
             }
 
+            /// <summary>Shows the window on top; a covered window stays visible under it, as its stack implies.</summary>
             internal void ShowWindow(TpuWindowBase window)
             {
-                foreach (Control c in _screen.Controls)
-                    c.Visible = false;
                 window.Location = new System.Drawing.Point(0, 0);
                 _screen.Controls.Add(window);
-                window.Visible = true;
                 window.BringToFront();
                 if (!Visible)
                     Show();
@@ -790,9 +788,7 @@ namespace DRAVEVIO.Robotics.Paint.TPU
             internal void HideWindow(TpuWindowBase window, TpuWindowBase top)
             {
                 _screen.Controls.Remove(window);
-                if (top != null)
-                    top.Visible = true;
-                else
+                if (top == null)
                 {
                     SetMessage(string.Empty, string.Empty);
                     Hide();
@@ -815,6 +811,7 @@ namespace DRAVEVIO.Robotics.Paint.TPU
                     // A new set of items: one button each. Otherwise the buttons are only updated,
                     // so a held button keeps getting its release.
                     _barItems = items;
+                    bool focused = _bar.ContainsFocus;
                     foreach (Control c in _bar.Controls.Cast<Control>().ToList())
                         c.Dispose();
                     _bar.Controls.Clear();
@@ -835,6 +832,9 @@ namespace DRAVEVIO.Robotics.Paint.TPU
                         }
                         _bar.Controls.Add(b);
                     }
+                    // A disposed button that held the focus gives the keys back to the pendant window.
+                    if (focused)
+                        Focus();
                 }
                 for (int i = 0; i < items.Count; i++)
                 {

@@ -177,8 +177,14 @@ namespace DRAVEVIO.Robotics.Paint.PIB
         internal const int RampSteps = 20;
 
         private bool _enabled;
+        private Handler<Applicator, bool> _enabledChanged;
 
-        public event Handler<Applicator, bool> EnabledChanged;
+        /// <summary>A handler that subscribes is told the current state at once.</summary>
+        public event Handler<Applicator, bool> EnabledChanged
+        {
+            add { _enabledChanged += value; Log.Run(() => value(this, _enabled)); }
+            remove { _enabledChanged -= value; }
+        }
 
         public ici.ips.Device IPSDevice { get; internal set; }
 
@@ -223,7 +229,7 @@ namespace DRAVEVIO.Robotics.Paint.PIB
                 return;
             }
             _enabled = value;
-            EnabledChanged?.Invoke(this, value);
+            _enabledChanged?.Invoke(this, value);
         }
 
         /// <summary>

@@ -12,8 +12,9 @@ namespace Tests
 {
     public class CalibrationTests
     {
-        private const string Xml = @"<model files='Files'><node address='1' state='Active' main='true'/>
-  <device name='Flow' node='1'><signal name='CurveNo' value='0'/>
+        // The calibrated device is on a node attached below the main node.
+        private const string Xml = @"<model files='Files'><node address='1' state='Active' main='true'><port><node address='1.5'/></port></node>
+  <device name='Flow' node='1.5'><signal name='CurveNo' value='0'/>
     <curve step='10' points='0 0 0'/><curve step='10' points='0 0 0'/>
     <calibration calibrator='PaintFlow' stepTime='{0}'>
       <argument name='Offset' default='1' min='0' max='10'/><argument name='Gain' default='{1}' min='0' max='5'/>
