@@ -1262,7 +1262,7 @@ namespace DRAVEVIO.Robotics.Paint.Controls.IO.FileServices
             get
             {
                 return _fs.GetFiles(_path)
-                    .Where(f => !f.IsDirectory && _filters.Any(x => f.Name.EndsWith("." + x._extension, StringComparison.OrdinalIgnoreCase)))
+                    .Where(f => _filters.Any(x => f.Name.EndsWith("." + x._extension, StringComparison.OrdinalIgnoreCase)))
                     .OrderBy(f => f.Name).ToList();
             }
         }

@@ -491,14 +491,7 @@ namespace DRAVEVIO.Robotics.Paint.TPU
                 if (top == null)
                     return true;
                 bool ok = false;
-                try
-                {
-                    ok = top.TpuCanCloseWindow();
-                }
-                catch (Exception ex)
-                {
-                    Log.Exception(ex);
-                }
+                Log.Run(() => ok = top.TpuCanCloseWindow());
                 if (ok)
                     Pop(top);
                 return ok;
@@ -572,14 +565,7 @@ namespace DRAVEVIO.Robotics.Paint.TPU
             lock (_stack)
                 if (!_stack.Contains(window))
                     return;
-            try
-            {
-                window.DoDeactivate();
-            }
-            catch (Exception ex)
-            {
-                Log.Exception(ex);
-            }
+            Log.Run(window.DoDeactivate);
             lock (_stack)
                 _stack.Remove(window);
             Jobs.Enqueue(window.DoDeinitializeData);
@@ -624,14 +610,7 @@ namespace DRAVEVIO.Robotics.Paint.TPU
         {
             Post(() =>
             {
-                try
-                {
-                    popup.Run(_form);
-                }
-                catch (Exception ex)
-                {
-                    Log.Exception(ex);
-                }
+                Log.Run(() => popup.Run(_form));
                 window.DoPopupFinished(popup);
             });
         }
