@@ -144,6 +144,7 @@ namespace DRAVEVIO.Robotics.Paint.TPU.Controls
         private int _column;
         private int _row;
         private int _top;
+        private bool _cleared;
 
         public TpuGrid()
         {
@@ -223,6 +224,7 @@ namespace DRAVEVIO.Robotics.Paint.TPU.Controls
             {
                 lock (_rows)
                     _rows.Clear();
+                _grid._cleared = true;
                 _grid.TpuInvalidate();
             }
 
@@ -363,10 +365,14 @@ namespace DRAVEVIO.Robotics.Paint.TPU.Controls
                 SetCursor(column, row);
         }
 
-        /// <summary>Puts the cursor on the cell and tells OnCursorChanged when it moved, whoever moves it.</summary>
+        /// <summary>
+        /// Puts the cursor on the cell and tells OnCursorChanged when it moved, whoever moves it,
+        /// or when it is the first set since the items were cleared.
+        /// </summary>
         private void SetCursor(int column, int row)
         {
-            bool moved = column != _column || row != _row;
+            bool moved = _cleared || column != _column || row != _row;
+            _cleared = false;
             _column = column;
             _row = row;
             TpuInvalidate();

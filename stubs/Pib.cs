@@ -176,6 +176,7 @@ namespace DRAVEVIO.Robotics.Paint.PIB
         /// <summary>Steps up and as many down of the ramp.</summary>
         internal const int RampSteps = 20;
 
+        private readonly object _calibrationLock = new object();
         private bool _enabled;
         private Handler<Applicator, bool> _enabledChanged;
 
@@ -253,31 +254,34 @@ namespace DRAVEVIO.Robotics.Paint.PIB
                     return -6;
                 }
 
-                ici.ips.Signal setPoint = DRAVEVIO.Robotics.Paint.IPS.Util.Util.FindSignal(device.Signals, "SetPoint");
-                ici.ips.Signal actual = DRAVEVIO.Robotics.Paint.IPS.Util.Util.FindSignal(device.Signals, "Actual");
-                double min = ToDouble(DRAVEVIO.Robotics.Paint.IPS.Util.Util.FindParameter(device.Parameters, "MinVal"), 0);
-                double max = ToDouble(DRAVEVIO.Robotics.Paint.IPS.Util.Util.FindParameter(device.Parameters, "MaxVal"), min + 100);
-
-                // The ramp stays inside the open range: from 10 % to 90 % of it and back.
-                double low = min + (max - min) * 0.1;
-                double high = min + (max - min) * 0.9;
-                double speed = ToDouble(actual, low);
-
-                for (int i = 0; i <= 2 * RampSteps; i++)
+                lock (_calibrationLock)
                 {
-                    int step = i <= RampSteps ? i : 2 * RampSteps - i;
-                    double sp = low + (high - low) * step / RampSteps;
-                    if (setPoint != null)
+                    ici.ips.Signal setPoint = DRAVEVIO.Robotics.Paint.IPS.Util.Util.FindSignal(device.Signals, "SetPoint");
+                    ici.ips.Signal actual = DRAVEVIO.Robotics.Paint.IPS.Util.Util.FindSignal(device.Signals, "Actual");
+                    double min = ToDouble(DRAVEVIO.Robotics.Paint.IPS.Util.Util.FindParameter(device.Parameters, "MinVal"), 0);
+                    double max = ToDouble(DRAVEVIO.Robotics.Paint.IPS.Util.Util.FindParameter(device.Parameters, "MaxVal"), min + 100);
+
+                    // The ramp stays inside the open range: from 10 % to 90 % of it and back.
+                    double low = min + (max - min) * 0.1;
+                    double high = min + (max - min) * 0.9;
+                    double speed = ToDouble(actual, low);
+
+                    for (int i = 0; i <= 2 * RampSteps; i++)
                     {
-                        setPoint.Value = sp;
+                        int step = i <= RampSteps ? i : 2 * RampSteps - i;
+                        double sp = low + (high - low) * step / RampSteps;
+                        if (setPoint != null)
+                        {
+                            setPoint.Value = sp;
+                        }
+                        // A failed sensor reports no speed change.
+                        if (actual != null && !SensorFailed)
+                        {
+                            speed += (sp - speed) * 0.5;
+                            actual.Value = speed;
+                        }
+                        Thread.Sleep(RampStepTime);
                     }
-                    // A failed sensor reports no speed change.
-                    if (actual != null && !SensorFailed)
-                    {
-                        speed += (sp - speed) * 0.5;
-                        actual.Value = speed;
-                    }
-                    Thread.Sleep(RampStepTime);
                 }
                 return SensorFailed ? -1 : 0;
             }
