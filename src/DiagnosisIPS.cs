@@ -103,8 +103,8 @@ namespace DRAVEVIO.Robotics.Paint.TPU.Screens.IPS
 
         private void BootWatch_OnProgress(ici.IciNode progress_node, ici.ips.config_info old_state)
         {
-            // Address match ignores case.
-            if (progress_node != null && progress_node.Address.Equals(PIB.IPS.MainNode.Address, StringComparison.OrdinalIgnoreCase))
+            // Address match ignores case; without the PIB or its IPS part there is no main node yet.
+            if (progress_node != null && PIB != null && PIB.IPS != null && progress_node.Address.Equals(PIB.IPS.MainNode.Address, StringComparison.OrdinalIgnoreCase))
             {
                 if (progress_node.IsConfigLoaded)
                 {
@@ -148,7 +148,7 @@ namespace DRAVEVIO.Robotics.Paint.TPU.Screens.IPS
                     if (PIB.IPS is null)
                         return GetString("CheckingIPS_ErrorDetailsNoIPS");
 
-                    Version iciProtocol = new Version(0, 2, 0, 0);
+                    Version iciProtocol = _requiredProtocolVersion;
                     Version pibIciProtocol = new Version(0, 0, 0, 0);
                     Version pibIpsProtocol = new Version(0, 0, 0, 0);
 

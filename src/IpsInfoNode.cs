@@ -142,8 +142,8 @@ namespace DRAVEVIO.Robotics.Paint.TPU.Screens.IPS
         #region ISystemInfoNode Members
 
         /// <summary>
-        /// Fails only for a missing PIB or missing resources; an error while building the tree is
-        /// logged and Init still returns true.
+        /// Fails for a missing PIB or missing resources, or when building the tree fails; the error
+        /// is logged.
         /// </summary>
         bool SystemInfo.ISystemInfoNode.Init(ITpuApplication iTpuApplication)
         {
@@ -174,6 +174,7 @@ namespace DRAVEVIO.Robotics.Paint.TPU.Screens.IPS
                     catch (Exception ex2)
                     {
                         Log.Exception(ex2);
+                        return false;
                     }
                 }
                 catch (Exception ex)

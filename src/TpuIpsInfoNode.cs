@@ -143,8 +143,8 @@ namespace DRAVEVIO.Robotics.Paint.TPU.Screens.IPS
         #region ISystemInfoNode Members
 
         /// <summary>
-        /// Returns false only when the PIB is missing or an unexpected error occurs; a failure
-        /// while building the tree is logged and Init still returns true.
+        /// Returns false when the PIB is missing, building the tree fails or an unexpected error
+        /// occurs; the error is logged.
         /// </summary>
         bool SystemInfo.ISystemInfoNode.Init(ITpuApplication iTpuApplication)
         {
@@ -166,6 +166,7 @@ namespace DRAVEVIO.Robotics.Paint.TPU.Screens.IPS
                     catch (Exception ex2)
                     {
                         Log.Exception(ex2);
+                        return false;
                     }
                 }
                 catch (Exception ex)

@@ -147,9 +147,8 @@ namespace DRAVEVIO.Robotics.Paint.TPU.Screens.IPS
 			{
 				base.TpuDeactivate();
 
-				if (this.SelectedBrushDevice == null)
+				if (this.SelectedBrushDevice != null)
 				{
-					this.SelectedBrushDevice = PIB.ActiveBrushDevice;
 					foreach (BrushChannelInfo channel in this.SelectedBrushDevice.BrushChannelsInfo)
 					{
 						// unsubscribe to the event OnBrushFactorChanged
@@ -224,11 +223,16 @@ namespace DRAVEVIO.Robotics.Paint.TPU.Screens.IPS
 				DRAVEVIO.Robotics.Paint.Controller.IRC5.Paint.Factor factorService = new DRAVEVIO.Robotics.Paint.Controller.IRC5.Paint.Factor();
 
 				// The channel name is read here on the UI thread, before queuing, so the
-				// background work never touches the grid. If the header row is selected, the name
-				// is the localized header text.
+				// background work never touches the grid.
 				string name = gridData.Items[0, gridData.Row].Text;
 
 				if (factorService == null)
+				{
+					return;
+				}
+
+				// The header row holds no channel.
+				if (gridData.Row < gridData.RowsHeader)
 				{
 					return;
 				}
@@ -261,8 +265,8 @@ namespace DRAVEVIO.Robotics.Paint.TPU.Screens.IPS
 				}
 
 				// The factor is sent on a thread-pool thread so the controller call does not block
-				// the panel. Exceptions thrown inside SetFactor are not caught by the surrounding
-				// try block.
+				// the panel. SetFactor logs its own exceptions, as the surrounding try block does not
+				// cover that thread.
 				ThreadPool.QueueUserWorkItem((x) =>
 				{
 					SetFactor(name, factorService, value, absoluteValue);
@@ -276,7 +280,14 @@ namespace DRAVEVIO.Robotics.Paint.TPU.Screens.IPS
 
 		private void SetFactor(string name, DRAVEVIO.Robotics.Paint.Controller.IRC5.Paint.Factor factorService, int value, bool absoluteValue)
 		{
-			factorService.SetBrushFactor(name, value, absoluteValue);
+			try
+			{
+				factorService.SetBrushFactor(name, value, absoluteValue);
+			}
+			catch (Exception ex)
+			{
+				Log.Exception(ex);
+			}
 		}
 
 		/// <summary>

@@ -1306,9 +1306,8 @@ namespace DRAVEVIO.Robotics.Paint.TPU.Screens.IPS
                                     break;
                                 }
 
-                                // Unlike "Table.New", a name without "table<digits>" is not
-                                // rejected here. indexNew stays 0 and the copy is created with
-                                // index 0.
+                                // As for "Table.New", a name without "table<digits>" is
+                                // rejected, and an existing table is replaced only on Yes.
                                 Match match = Regex.Match(popupAlphaPad.Value, @"(?i)table(?<Index>\d+)");
 
                                 int indexNew = 0;
@@ -1317,10 +1316,25 @@ namespace DRAVEVIO.Robotics.Paint.TPU.Screens.IPS
                                 {
                                     indexNew = System.Int32.Parse(match.Groups["Index"].Value);
                                 }
+                                else
+                                {
+                                    base.TpuShowMessage(string.Format(this.GetString("InvalidTableName"), popupAlphaPad.Value), enumIndicatorType.IndReject);
+                                    break;
+                                }
 
-                                BrushTable brushTable = SelectedBrushDevice.CreateNewBrushTable(indexNew, SelectedBrushTable);
-                                string fullpath = brushTable.FileInfo.FullPath;
-                                LoadTable(SelectedBrushDevice, brushTable.FileInfo);
+                                System.Action handler = delegate()
+                                {
+                                    BrushTable brushTable = SelectedBrushDevice.CreateNewBrushTable(indexNew, SelectedBrushTable);
+                                    string fullpath = brushTable.FileInfo.FullPath;
+                                    LoadTable(SelectedBrushDevice, brushTable.FileInfo);
+                                };
+
+                                if (SelectedBrushDevice.GetBrushTable(indexNew) != null)
+                                {
+                                    base.TpuShowPopup(new TpuPopupMessage(string.Format(this.GetString("TableAlreadyExistsReplace"), indexNew), Buttons.Yes | Buttons.No, Buttons.No, handler));
+                                    break;
+                                }
+                                handler();
                             }
                             break;
                     }
@@ -1447,7 +1461,10 @@ namespace DRAVEVIO.Robotics.Paint.TPU.Screens.IPS
                 }
                 else
                 {
-                    SelectedBrushDevice.PIB.FileServices.DeleteFile(info.FullPath);
+                    if (!SelectedBrushDevice.PIB.FileServices.DeleteFile(info.FullPath))
+                    {
+                        base.TpuShowMessage(string.Format(this.GetString("DeleteFailed"), info.Name), enumIndicatorType.IndReject);
+                    }
                 }
             }
             catch (Exception e)

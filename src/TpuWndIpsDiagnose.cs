@@ -52,6 +52,11 @@ namespace DRAVEVIO.Robotics.Paint.TPU.Screens.IPS
             {
                 #region ImageList definition
 
+                // The list of an earlier activation is released before its successor is made.
+                if (this.m_ImageList != null)
+                {
+                    this.m_ImageList.Dispose();
+                }
                 this.m_ImageList = new System.Windows.Forms.ImageList();
                 this.m_ImageList.ImageSize = new System.Drawing.Size(16, 16);
                 try

@@ -513,6 +513,8 @@ namespace DRAVEVIO.Robotics.Paint.TPU.Screens.IPS
                                 MenuSaveEnabled = false;
                                 if (this.Adapter != null)
                                 {
+                                    // As on Save: the entered addresses are static ones.
+                                    this.Adapter.LANAdapterMethod = LANAdapterMethod.Manual;
                                     if(!this.Adapter.Save())
                                     {
                                         Log.Msg(Log.Severity.Error,this.GetType().ToString() + "::Saving adapter settings failed!()");

@@ -292,10 +292,17 @@ namespace DRAVEVIO.Robotics.Paint.TPU.Screens.IPS
                             // invoke the calibrator Start function on a thread.
                             ThreadPool.QueueUserWorkItem((x) =>
                             {
-								// Parameters are passed in argument order, matching the order
-								// returned by GetArguments.
-								float[] parameters = _calibArgs.Select(calibArg => calibArg.Default).ToList().ToArray();
-								_calibration.Start(parameters);
+                                try
+                                {
+									// Parameters are passed in argument order, matching the order
+									// returned by GetArguments.
+									float[] parameters = _calibArgs.Select(calibArg => calibArg.Default).ToList().ToArray();
+									_calibration.Start(parameters);
+                                }
+                                catch (Exception ex)
+                                {
+                                    Log.Exception(ex);
+                                }
                             });
 
                             // The window closes at once without waiting for Start, which runs on a

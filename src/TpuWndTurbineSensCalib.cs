@@ -30,6 +30,13 @@ namespace DRAVEVIO.Robotics.Paint.TPU.Screens.IPS
 
 		public override void OnTpuCommand(DRAVEVIO.Robotics.Paint.TPU.Controls.TpuShortcutBar.TpuShortcut sender)
 		{
+			// A running calibration takes no other command, so no second one starts and _running
+			// stays set until it ends.
+			if (_running)
+			{
+				TpuShowMessage(GetString("OperationInProgress"), DRAVEVIO.Robotics.Paint.TPU.enumIndicatorType.Information);
+				return;
+			}
 			try
 			{
 				_running = true;
@@ -73,6 +80,10 @@ namespace DRAVEVIO.Robotics.Paint.TPU.Screens.IPS
 											break;
 									}
 								}
+								catch (System.Exception e)
+								{
+									Log.Exception(e);
+								}
 								finally
 								{
 									logger.StopLogging();
@@ -102,7 +113,9 @@ namespace DRAVEVIO.Robotics.Paint.TPU.Screens.IPS
 		{
 			// DrawCurve is called from pool threads, so all chart changes are posted to the UI
 			// thread.
-			BeginInvoke(new Handler(delegate ()
+			try
+			{
+				BeginInvoke(new Handler(delegate ()
 								{
 									try
 									{
@@ -122,6 +135,11 @@ namespace DRAVEVIO.Robotics.Paint.TPU.Screens.IPS
 										Log.Exception(e);
 									}
 								}));
+			}
+			catch (System.Exception e)
+			{
+				Log.Exception(e);
+			}
 		}
 
 

@@ -48,35 +48,38 @@ namespace Tests
         }
 
         [Fact]
-        public void NewNeedsTableNumberAndAsksToReplaceWhileSaveAsCopiesToTable0()
+        public void NewAndSaveAsNeedTableNumberAndAskToReplace()
         {
             string files;
             TpuPendant pendant = Open(new TpuWndIpsBrushEditor(), out files);
-            string asked = null;
             System.Func<string, string> table = name => File.Exists(Path.Combine(files, "B", name)) ? File.ReadAllText(Path.Combine(files, "B", name)) : null;
 
-            TpuPopupBase.Answer = popup => "foo";
+            foreach (string command in new[] { "Table.SaveAs", "Table.New" })
+            {
+                TpuPopupBase.Answer = popup => "foo";
+                pendant.Press(command);
+                pendant.WaitIdle();
+                Assert.Equal("Invalid table name: foo", pendant.Message);
+
+                string asked = null;
+                TpuPopupBase.Answer = popup =>
+                {
+                    if (!(popup is TpuPopupMessage))
+                        return "my table1";
+                    asked = popup.Text;
+                    return "No";
+                };
+                pendant.Press(command);
+                pendant.WaitIdle();
+                Assert.Equal("Table 1 already exists. Replace it?", asked);
+                Assert.Equal("150 30\n220 45\n", table("Table1.bt"));
+            }
+            Assert.Null(table("Table0.bt"));
+
+            TpuPopupBase.Answer = popup => "Table6";
             pendant.Press("Table.SaveAs");
             pendant.WaitIdle();
-            Assert.Equal("150 30\n220 45\n", table("Table0.bt"));
-            Assert.Contains("Table0", pendant.Title);
-
-            pendant.Press("Table.New");
-            pendant.WaitIdle();
-            Assert.Equal("Invalid table name: foo", pendant.Message);
-
-            TpuPopupBase.Answer = popup =>
-            {
-                if (!(popup is TpuPopupMessage))
-                    return "my table1";
-                asked = popup.Text;
-                return "No";
-            };
-            pendant.Press("Table.New");
-            pendant.WaitIdle();
-            Assert.Equal("Table 1 already exists. Replace it?", asked);
-            Assert.Equal("150 30\n220 45\n", table("Table1.bt"));
-
+            Assert.Equal("150 30\n220 45\n", table("Table6.bt"));
             TpuPopupBase.Answer = popup => "Table7";
             pendant.Press("Table.New");
             pendant.WaitIdle();

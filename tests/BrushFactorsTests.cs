@@ -1,5 +1,6 @@
 using System.Linq;
 using System.Windows.Forms;
+using DRAVEVIO.Robotics.Paint.Controller.IRC5.Paint;
 using DRAVEVIO.Robotics.Paint.TPU;
 using DRAVEVIO.Robotics.Paint.TPU.Controls;
 using DRAVEVIO.Robotics.Paint.TPU.Screens.IPS;
@@ -10,7 +11,7 @@ namespace Tests
     public class BrushFactorsTests
     {
         [Fact]
-        public void ShortcutStepsSelectedChannelFactorAndGridFollows()
+        public void ShortcutStepsSelectedChannelFactorAndGridFollowsUntilClosed()
         {
             Model.Load(@"<model files='Files'><node address='1' state='Active' main='true'/><device name='B1' path='/B1' node='1'/>
                 <brushdevice name='Brush B1' device='B1'><channel name='Flow' factor='100'/><channel name='Speed' factor='80'/><channel name='Air' factor='120'/></brushdevice></model>");
@@ -27,7 +28,11 @@ namespace Tests
             Assert.Equal("100", grid.Items[1, 1].Text);
             Assert.Equal("120", grid.Items[1, 3].Text);
             Assert.Equal("%", grid.Items[2, 2].Text);
-            pendant.Close();
+
+            // A closed window no longer follows the factors.
+            Assert.True(pendant.Close());
+            new Factor().SetBrushFactor("Speed", 5, false);
+            Assert.Equal("100", grid.Items[1, 2].Text);
         }
     }
 }

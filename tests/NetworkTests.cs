@@ -5,6 +5,7 @@ using System.Windows.Forms;
 using DRAVEVIO.Robotics.Paint.IPS.Util;
 using DRAVEVIO.Robotics.Paint.PIB;
 using DRAVEVIO.Robotics.Paint.TPU;
+using DRAVEVIO.Robotics.Paint.TPU.Controls;
 using DRAVEVIO.Robotics.Paint.TPU.Screens.IPS;
 using Xunit;
 
@@ -22,22 +23,36 @@ namespace Tests
         }
 
         [Fact]
-        public void TypedAddressIsSavedAndReadBack()
+        public void TypedAddressIsSavedAsManualBySaveOrOnCloseAndReadBack()
         {
-            string files = Model.Load(@"<model><node address=""1"" state=""Active"" main=""true""/>
-                <adapter name=""eth0"" method=""Dhcp"" address=""192.0.2.10"" mask=""255.255.255.0"" gateway=""192.0.2.1""/></model>");
-            TpuPendant pendant = Model.Open(new TpuWndPIBNetwork());
-            // The address field has the cursor: 192.000.002.050, Enter takes it.
-            foreach (char c in "192000002050")
-                pendant.Key(Keys.D0 + (c - '0'));
-            pendant.Key(Keys.Enter);
-            pendant.Press("Save");
-            Assert.True(Model.WaitFor(() => pendant.Message == "New settings saved."), pendant.Message);
-            Assert.True(pendant.Close());
+            foreach (bool onClose in new[] { false, true })
+            {
+                string files = Model.Load(@"<model><node address=""1"" state=""Active"" main=""true""/>
+                    <adapter name=""eth0"" method=""Dhcp"" address=""192.0.2.10"" mask=""255.255.255.0"" gateway=""192.0.2.1""/></model>");
+                TpuPendant pendant = Model.Open(new TpuWndPIBNetwork());
+                // The address field has the cursor: 192.000.002.050, Enter takes it.
+                foreach (char c in "192000002050")
+                    pendant.Key(Keys.D0 + (c - '0'));
+                pendant.Key(Keys.Enter);
+                if (onClose)
+                {
+                    // Close asks to save the changes; Yes saves and closes.
+                    TpuPopupBase.Answer = popup => "Yes";
+                    Assert.False(pendant.Close());
+                    pendant.WaitIdle();
+                    Assert.Null(pendant.CurrentWindow);
+                }
+                else
+                {
+                    pendant.Press("Save");
+                    Assert.True(Model.WaitFor(() => pendant.Message == "New settings saved."), pendant.Message);
+                    Assert.True(pendant.Close());
+                }
 
-            Adapter adapter = PIB.Load(Path.Combine(Path.GetDirectoryName(files), "Model.xml")).Network.Adapters[0];
-            Assert.Equal(IPAddress.Parse("192.0.2.50"), adapter.IPAddress);
-            Assert.Equal(LANAdapterMethod.Manual, adapter.LANAdapterMethod);
+                Adapter adapter = PIB.Load(Path.Combine(Path.GetDirectoryName(files), "Model.xml")).Network.Adapters[0];
+                Assert.Equal(IPAddress.Parse("192.0.2.50"), adapter.IPAddress);
+                Assert.Equal(LANAdapterMethod.Manual, adapter.LANAdapterMethod);
+            }
         }
     }
 }

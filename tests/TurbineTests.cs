@@ -38,10 +38,12 @@ namespace Tests
         }
 
         [Fact]
-        public void CloseIsRefusedWhileRunningAndDisabledApplicatorIsReported()
+        public void CalibrateAndCloseAreRefusedWhileRunningAndDisabledApplicatorIsReported()
         {
             TpuWndTurbineSensCalib screen;
             TpuPendant pendant = Calibrate(Xml, out screen);
+            pendant.Press("Calibrate");
+            Assert.Equal("Operation in progress.", pendant.Message);
             Assert.False(pendant.Close());
             Assert.Equal("Operation in progress.", pendant.Message);
             Assert.True(Model.WaitFor(() => pendant.Message == "Calibration succeeded."), pendant.Message);
