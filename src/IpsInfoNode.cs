@@ -147,44 +147,42 @@ namespace DRAVEVIO.Robotics.Paint.TPU.Screens.IPS
         /// </summary>
         bool SystemInfo.ISystemInfoNode.Init(ITpuApplication iTpuApplication)
         {
+            try
             {
-                try
+                PIB.PIB pib = PIB.PIB.Instance;
+
+                if (pib is null)
                 {
-                    PIB.PIB pib = PIB.PIB.Instance;
-
-                    if (pib is null)
-                    {
-                        Log.Msg((Log.Severity.Critical), this.GetType().ToString() + "::ISystemInfoNode.Init:pib == null");
-                        return false;
-                    }
-
-                    Resources.Resources resources = ResourceManager.Instance.LoadResources(this);
-
-                    if (resources is null)
-                    {
-                        Log.Msg((Log.Severity.Critical), this.GetType().ToString() + "::ISystemInfoNode.Init:resources == null");
-                        return false;
-                    }
-
-                    try
-                    {
-                        m_gridItem = get_versions(null, ici.IciClientNode.Instance);
-                        m_gridItem.Expanded = false;
-                    }
-                    catch (Exception ex2)
-                    {
-                        Log.Exception(ex2);
-                        return false;
-                    }
-                }
-                catch (Exception ex)
-                {
-                    Log.Exception(ex);
+                    Log.Msg(Log.Severity.Critical, this.GetType().ToString() + "::ISystemInfoNode.Init:pib == null");
                     return false;
                 }
 
-                return true;
+                Resources.Resources resources = ResourceManager.Instance.LoadResources(this);
+
+                if (resources is null)
+                {
+                    Log.Msg(Log.Severity.Critical, this.GetType().ToString() + "::ISystemInfoNode.Init:resources == null");
+                    return false;
+                }
+
+                try
+                {
+                    m_gridItem = get_versions(null, ici.IciClientNode.Instance);
+                    m_gridItem.Expanded = false;
+                }
+                catch (Exception ex2)
+                {
+                    Log.Exception(ex2);
+                    return false;
+                }
             }
+            catch (Exception ex)
+            {
+                Log.Exception(ex);
+                return false;
+            }
+
+            return true;
         }
 
         #endregion
@@ -204,22 +202,22 @@ namespace DRAVEVIO.Robotics.Paint.TPU.Screens.IPS
             {
                 // Each remote node gets an entry named by its full address, holding its modules
                 // followed by its attached nodes, recursively.
-                TpuPropertyItem item2 = new TpuPropertyItem(node.FullAddress, string.Empty);
+                TpuPropertyItem nodeItem = new TpuPropertyItem(node.FullAddress, string.Empty);
 
                 foreach (ici.ModuleInfo m in node.ModuleInfoList)
                 {
-                    item2.Children.Add(new TpuPropertyItem(m.ToString(), string.Empty));
+                    nodeItem.Children.Add(new TpuPropertyItem(m.ToString(), string.Empty));
                 }
 
                 foreach (ici.IciPort port in node.AttachedPorts)
                 {
                     foreach (ici.IciNode n in port.AttachedNodes)
                     {
-                        // Returns item2 itself, so the reassignment keeps the same entry.
-                        item2 = get_versions(item2, n);
+                        // Returns nodeItem itself, so the reassignment keeps the same entry.
+                        nodeItem = get_versions(nodeItem, n);
                     }
                 }
-                parent.Children.Add(item2);
+                parent.Children.Add(nodeItem);
             }
             else
             {
@@ -241,13 +239,13 @@ namespace DRAVEVIO.Robotics.Paint.TPU.Screens.IPS
 
             try
             {
-                txt.Append((int)((ip >> 24) & (uint)0xFF));
+                txt.Append((ip >> 24) & 0xFF);
                 txt.Append(".");
-                txt.Append((int)((ip >> 16) & (uint)0xFF));
+                txt.Append((ip >> 16) & 0xFF);
                 txt.Append(".");
-                txt.Append((int)((ip >> 8) & (uint)0xFF));
+                txt.Append((ip >> 8) & 0xFF);
                 txt.Append(".");
-                txt.Append((int)(ip & (uint)0xFF));
+                txt.Append(ip & 0xFF);
             }
             catch (Exception ex)
             {

@@ -148,35 +148,33 @@ namespace DRAVEVIO.Robotics.Paint.TPU.Screens.IPS
         /// </summary>
         bool SystemInfo.ISystemInfoNode.Init(ITpuApplication iTpuApplication)
         {
+            try
             {
-                try
-                {
-                    PIB.PIB pib = PIB.PIB.Instance;
+                PIB.PIB pib = PIB.PIB.Instance;
 
-                    if (pib == null)
-                    {
-                        Log.Msg((Log.Severity.Critical), this.GetType().ToString() + "::ISystemInfoNode.Init:pib == null");
-                        return false;
-                    }
-                    try
-                    {
-                        m_gridItem = get_versions(null, ici.IciClientNode.Instance);
-                        m_gridItem.Expanded = false;
-                    }
-                    catch (Exception ex2)
-                    {
-                        Log.Exception(ex2);
-                        return false;
-                    }
-                }
-                catch (Exception ex)
+                if (pib == null)
                 {
-                    Log.Exception(ex);
+                    Log.Msg(Log.Severity.Critical, this.GetType().ToString() + "::ISystemInfoNode.Init:pib == null");
                     return false;
                 }
-
-                return true;
+                try
+                {
+                    m_gridItem = get_versions(null, ici.IciClientNode.Instance);
+                    m_gridItem.Expanded = false;
+                }
+                catch (Exception ex2)
+                {
+                    Log.Exception(ex2);
+                    return false;
+                }
             }
+            catch (Exception ex)
+            {
+                Log.Exception(ex);
+                return false;
+            }
+
+            return true;
         }
 
         #endregion
@@ -209,13 +207,13 @@ namespace DRAVEVIO.Robotics.Paint.TPU.Screens.IPS
 
             try
             {
-                txt.Append((int)((ip >> 24) & (uint)0xFF));
+                txt.Append((ip >> 24) & 0xFF);
                 txt.Append(".");
-                txt.Append((int)((ip >> 16) & (uint)0xFF));
+                txt.Append((ip >> 16) & 0xFF);
                 txt.Append(".");
-                txt.Append((int)((ip >> 8) & (uint)0xFF));
+                txt.Append((ip >> 8) & 0xFF);
                 txt.Append(".");
-                txt.Append((int)(ip & (uint)0xFF));
+                txt.Append(ip & 0xFF);
             }
             catch (Exception ex)
             {

@@ -184,13 +184,13 @@ namespace DRAVEVIO.Robotics.Paint.TPU.Screens.IPS
         {
             StringBuilder builder = new StringBuilder();
 
-            builder.Append((int)((ip >> 24) & 0xFF));
+            builder.Append((ip >> 24) & 0xFF);
             builder.Append('.');
-            builder.Append((int)((ip >> 16) & 0xFF));
+            builder.Append((ip >> 16) & 0xFF);
             builder.Append('.');
-            builder.Append((int)((ip >> 8) & 0xFF));
+            builder.Append((ip >> 8) & 0xFF);
             builder.Append('.');
-            builder.Append((int)(ip & 0xFF));
+            builder.Append(ip & 0xFF);
             return builder.ToString();
         }
         public static long Parse(string sIPAddress)
