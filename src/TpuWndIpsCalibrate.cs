@@ -66,24 +66,22 @@ namespace DRAVEVIO.Robotics.Paint.TPU.Screens.IPS
     private void Calibration_OnProgress(ici.ips.Calibration sender)
     {
 
-      GuiDelegate progressAction = null;
       // Progress events from every calibration arrive here; only those for the device shown in the
       // list box and with a known state update the bar. Name matching ignores case.
       if (sender != null && sender.Device != null && _ipsDevice != null &&
           sender.Device.Name.Equals(_ipsDevice.Name, StringComparison.OrdinalIgnoreCase) &&
           sender.State != ici.ips.CalibrationState.Unknown)
       {
-        if (progressAction == null)
-          progressAction = delegate
-          {
-            // The bar is shown only while the calibration is Busy, and Calibrate stays disabled
-            // for that time, so a second run cannot start from this screen.
-            if (tpuProgressBar.Visible != (sender.State == ici.ips.CalibrationState.Busy))
-              tpuProgressBar.Visible = sender.State == ici.ips.CalibrationState.Busy;
+        GuiDelegate progressAction = delegate
+        {
+          // The bar is shown only while the calibration is Busy, and Calibrate stays disabled
+          // for that time, so a second run cannot start from this screen.
+          if (tpuProgressBar.Visible != (sender.State == ici.ips.CalibrationState.Busy))
+            tpuProgressBar.Visible = sender.State == ici.ips.CalibrationState.Busy;
 
-            tpuProgressBar.Value = (int)sender.PercentDone;
-            SetShortcutEnabled(!(sender.State == ici.ips.CalibrationState.Busy), "Calibrate");
-          };
+          tpuProgressBar.Value = (int)sender.PercentDone;
+          SetShortcutEnabled(!(sender.State == ici.ips.CalibrationState.Busy), "Calibrate");
+        };
 
         // The event can come from a non-UI thread, so the bar and shortcut updates are queued onto
         // the window's thread instead of touching the controls directly.
@@ -110,7 +108,7 @@ namespace DRAVEVIO.Robotics.Paint.TPU.Screens.IPS
             {
               _ipsDevices.Add(calibration.Device);
               // This runs off the UI thread, so list box items are added through BeginInvoke.
-              BeginInvoke(new AddDeviceEventHandler(AddDevice), new object[] {calibration.Device});
+              BeginInvoke(new AddDeviceEventHandler(AddDevice), calibration.Device);
             }
           }
         }
@@ -203,9 +201,9 @@ namespace DRAVEVIO.Robotics.Paint.TPU.Screens.IPS
 
     private void SetShortcutEnabled(bool value, string tpuShortcutName)
     {
-      var action = ((TpuShortcutBar.TpuShortcut)Menu).GetItem(tpuShortcutName);
-      if (action != null)
-        action.Enabled = value;
+      var shortcut = Menu.GetItem(tpuShortcutName);
+      if (shortcut != null)
+        shortcut.Enabled = value;
     }
 
     private void AddDevice(ici.ips.Device ipsdevice)
@@ -214,7 +212,7 @@ namespace DRAVEVIO.Robotics.Paint.TPU.Screens.IPS
       {
         if (InvokeRequired)
         {
-          BeginInvoke(new AddDeviceEventHandler(AddDevice), new object[] {ipsdevice});
+          BeginInvoke(new AddDeviceEventHandler(AddDevice), ipsdevice);
           return;
         }
         this.lbDevices.Items.Add(new TpuListBox.TpuListBoxItem(ipsdevice.Name, ipsdevice));
@@ -270,11 +268,11 @@ namespace DRAVEVIO.Robotics.Paint.TPU.Screens.IPS
             BeginInvoke(action);
           }
           var calibrations = ici.ips.Calibration.GetCalibrations(device);
-          foreach (var cal1 in calibrations)
+          foreach (var calibration in calibrations)
           {
             // Each row is added through BeginInvoke, so the rows follow the truncation queued
             // above in order.
-            BeginInvoke(new AddCalibrationEventHandler(AddCalibration), cal1);
+            BeginInvoke(new AddCalibrationEventHandler(AddCalibration), calibration);
           }
         }
 
@@ -351,7 +349,7 @@ namespace DRAVEVIO.Robotics.Paint.TPU.Screens.IPS
           return;
         // Opening the settings window follows the Calibrate shortcut state, so it is blocked while
         // a calibration of this device is Busy.
-        if (((TpuShortcutBar.TpuShortcut)Menu).GetItem("Calibrate").Enabled)
+        if (Menu.GetItem("Calibrate").Enabled)
           TpuShowWindowAsInternal(new TpuWndSetCalibrationData(_ipsDevice, calibration));
       }
       catch (Exception ex)
@@ -452,14 +450,14 @@ namespace DRAVEVIO.Robotics.Paint.TPU.Screens.IPS
 
     private void Report(ici.ips.Calibration calibration)
     {
-      var tpu = new TpuWndCalibrationReport("", "",
-                                            Buttons.Ok, new Bitmap(ResourceFolder + "IpsCalibrate32.gif"),
-                                            calibration);
+      var report = new TpuWndCalibrationReport("", "",
+                                               Buttons.Ok, new Bitmap(ResourceFolder + "IpsCalibrate32.gif"),
+                                               calibration);
 
-      tpu.BackColor = Color.WhiteSmoke;
+      report.BackColor = Color.WhiteSmoke;
       // The report cannot be dismissed from outside; the operator closes it with Ok.
-      tpu.SetDismissable(false);
-      base.TpuShowWindowAsInternal(tpu);
+      report.SetDismissable(false);
+      base.TpuShowWindowAsInternal(report);
     }
 
     private void lbDevices_OnEnter(TpuListBox sender, int value)
@@ -467,9 +465,9 @@ namespace DRAVEVIO.Robotics.Paint.TPU.Screens.IPS
       try
       {
         // The popup offers every collected device; the current selection is preset in it.
-        TpuPopupBase tpuPopup = new TpuPopupSelect(GetString("Device") + ":", _ipsDevices);
+        TpuPopupSelect tpuPopup = new TpuPopupSelect(GetString("Device") + ":", _ipsDevices);
         var device = GetDevice();
-        ((TpuPopupSelect)tpuPopup).Selection = device;
+        tpuPopup.Selection = device;
         base.TpuShowPopup(tpuPopup);
       }
       catch (Exception ex)
@@ -493,8 +491,7 @@ namespace DRAVEVIO.Robotics.Paint.TPU.Screens.IPS
       {
         return null;
       }
-      item = null;
-      return device as ici.ips.Device;
+      return device;
     }
 
     protected override void TpuPopupFinished(TpuPopupBase tpuPopup)

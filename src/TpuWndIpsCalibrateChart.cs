@@ -220,7 +220,7 @@ namespace DRAVEVIO.Robotics.Paint.TPU.Screens.IPS
             if (setPointSignal != null)
             {
                 this.ChartXY.XAxisLabel = "[" + setPointSignal.Unit + "]";
-                this._deviceConnection = DRAVEVIO.Robotics.Paint.IPS.Util.Util.FindChild(((ici.ips.DeviceValue)setPointSignal).Owner.Children, "Output");
+                this._deviceConnection = DRAVEVIO.Robotics.Paint.IPS.Util.Util.FindChild(setPointSignal.Owner.Children, "Output");
                 if (this._deviceConnection != null)
                 {
                     this.ChartXY.YAxisLabel = "[" + this._deviceConnection.Signal.Unit + "]";
@@ -249,7 +249,7 @@ namespace DRAVEVIO.Robotics.Paint.TPU.Screens.IPS
                 {
                     // X is computed from the curve's step and origin, e.g. MinX 10 and Step 5 put
                     // point 3 at x = 25; Y is the stored sample.
-                    calibratedCurveValues.Add(new Point((double)(this._calibratedCurve.Step * i + this._calibratedCurve.MinX), (double)this._calibratedCurve.Points[i]));
+                    calibratedCurveValues.Add(new Point(this._calibratedCurve.Step * i + this._calibratedCurve.MinX, this._calibratedCurve.Points[i]));
                 }
 
                 this._calIPSCurve.Points = calibratedCurveValues;
@@ -261,7 +261,7 @@ namespace DRAVEVIO.Robotics.Paint.TPU.Screens.IPS
 
                 for (int i = 0; i < this._dynamicCurve.Points.Length; i++)
                 {
-                    dynamicCurveValues.Add(new Point((double)(this._dynamicCurve.Step * i + this._dynamicCurve.MinX), (double)this._dynamicCurve.Points[i]));
+                    dynamicCurveValues.Add(new Point(this._dynamicCurve.Step * i + this._dynamicCurve.MinX, this._dynamicCurve.Points[i]));
                 }
 
                 this._dynIPSCurve.Points = dynamicCurveValues;

@@ -138,8 +138,8 @@ namespace DRAVEVIO.Robotics.Paint.TPU.Screens.IPS
                             {
                                 // The owner names of the applicator's children become prefixes for
                                 // the extra devices matched below.
-                                applicatorList.Add(((ici.ips.DeviceValue)applicator.IPSDevice.Children[j].Signal).Owner.Name);
-                                this.BeginInvoke(new DRAVEVIO.Robotics.Paint.Handler<ici.ips.Device>(this.AddItem), ((ici.ips.DeviceValue)applicator.IPSDevice.Children[j].Signal).Owner);
+                                applicatorList.Add(applicator.IPSDevice.Children[j].Signal.Owner.Name);
+                                this.BeginInvoke(new DRAVEVIO.Robotics.Paint.Handler<ici.ips.Device>(this.AddItem), applicator.IPSDevice.Children[j].Signal.Owner);
                             }
 
                             break;
@@ -227,7 +227,7 @@ namespace DRAVEVIO.Robotics.Paint.TPU.Screens.IPS
                     this.gridData.Items[2, index].Text = " " + this.GetString(ipsDevice.Status.Value.ToString());
 
                     // Status codes above 1 show the red bullet, 0 and 1 the green one.
-                    if ((int)ipsDevice.Status.Code > 1)
+                    if (ipsDevice.Status.Code > 1)
                     {
                         this.gridData.Items[2, index].ImageIndex = 1;
                     }

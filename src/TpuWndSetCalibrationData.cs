@@ -118,7 +118,7 @@ namespace DRAVEVIO.Robotics.Paint.TPU.Screens.IPS
 					gridData.Items[1, row].Tag = calibArg;
 
 					// The raw unit number is cast to IpsUnit only to obtain its display text.
-					var unit = (IpsUnit)(uint)calibArg.Unit;
+					var unit = (IpsUnit)calibArg.Unit;
 					gridData.Items[2, row].Text = unit.Text;
                 }
 
@@ -133,9 +133,9 @@ namespace DRAVEVIO.Robotics.Paint.TPU.Screens.IPS
 		/// <summary>
 		/// Bounds are inclusive: with MinVal 0 and MaxVal 10, both 0 and 10 are legal.
 		/// </summary>
-		public bool IsLegalValue(CalibrationArgument calibArgs)
+		public bool IsLegalValue(CalibrationArgument calibArg)
 		{
-			if(calibArgs.Default >= calibArgs.MinVal && calibArgs.Default <= calibArgs.MaxVal)
+			if(calibArg.Default >= calibArg.MinVal && calibArg.Default <= calibArg.MaxVal)
 			{
 				return true;
 			}
@@ -188,8 +188,6 @@ namespace DRAVEVIO.Robotics.Paint.TPU.Screens.IPS
 					return;
                 }
 
-				var calibArgs = new CalibrationArgument();
-				
 				// Maps the grid row to an index in _calibArgs by skipping the header row; -1 means
 				// the header was entered.
 				var row = gridData.Row - gridData.RowsHeader;
@@ -197,12 +195,12 @@ namespace DRAVEVIO.Robotics.Paint.TPU.Screens.IPS
 				{
 					return;
 				}
-				calibArgs = _calibArgs[row];
+				var calibArg = _calibArgs[row];
 
-				tpuGridItem.Tag = calibArgs;
+				tpuGridItem.Tag = calibArg;
 
                 // The grid item goes to the pad so TpuPopupFinished can find which cell to update.
-                TpuShowPopup(TpuPopupNumPad.Instance.Set(calibArgs.Default, gridData.Items[0, gridData.Row].Text + ":", tpuGridItem));
+                TpuShowPopup(TpuPopupNumPad.Instance.Set(calibArg.Default, gridData.Items[0, gridData.Row].Text + ":", tpuGridItem));
             }
             catch (Exception ex)
             {
@@ -218,7 +216,7 @@ namespace DRAVEVIO.Robotics.Paint.TPU.Screens.IPS
         {
             try
 			{
-				var calibArgs = (CalibrationArgument)tpuGridItem.Tag;
+				var calibArg = (CalibrationArgument)tpuGridItem.Tag;
 
 				var row = gridData.Row - gridData.RowsHeader;
 				if (row == -1)
@@ -228,17 +226,17 @@ namespace DRAVEVIO.Robotics.Paint.TPU.Screens.IPS
 
 				// An unchanged value keeps the cell's current colour, so an untouched cell does
 				// not look edited.
-				if (value == calibArgs.Default)
+				if (value == calibArg.Default)
 				{
 					return;
 				}
 
 				// Stored as float, so precision beyond float is lost before range checking and
 				// display.
-				calibArgs.Default = (float)value;
+				calibArg.Default = (float)value;
 
-				tpuGridItem.Text = calibArgs.Default.ToString();
-				if (!IsLegalValue(calibArgs))
+				tpuGridItem.Text = calibArg.Default.ToString();
+				if (!IsLegalValue(calibArg))
                 {
 					tpuGridItem.Color = ColorError;
 				}
@@ -248,8 +246,8 @@ namespace DRAVEVIO.Robotics.Paint.TPU.Screens.IPS
 				}
 				// Written back to the array because the start call reads its values from
 				// _calibArgs, not from the grid.
-				_calibArgs[row] = calibArgs;
-				tpuGridItem.Tag = calibArgs;
+				_calibArgs[row] = calibArg;
+				tpuGridItem.Tag = calibArg;
 
 				gridData.Invalidate();
             }
@@ -296,7 +294,7 @@ namespace DRAVEVIO.Robotics.Paint.TPU.Screens.IPS
                                 {
 									// Parameters are passed in argument order, matching the order
 									// returned by GetArguments.
-									float[] parameters = _calibArgs.Select(calibArg => calibArg.Default).ToList().ToArray();
+									float[] parameters = _calibArgs.Select(calibArg => calibArg.Default).ToArray();
 									_calibration.Start(parameters);
                                 }
                                 catch (Exception ex)

@@ -357,21 +357,21 @@ namespace DRAVEVIO.Robotics.Paint.TPU.Screens.IPS
 			var device = _pib.Applicators[0].IPSDevice.Children.Where(x => x.Name == "Atom").FirstOrDefault();
 			if (device != null)
 			{
-				var ips = ((ici.ips.DeviceValue)device.Signal).Owner;
-				if (ips != null)
+				var ipsDevice = device.Signal.Owner;
+				if (ipsDevice != null)
 				{
-					_a1AtomActual = ips.Signals.Where(x => x.Name == "Actual").FirstOrDefault();
-					_a1AtomSetPoint = ips.Signals.Where(x => x.Name == "SetPoint").FirstOrDefault();
+					_a1AtomActual = ipsDevice.Signals.Where(x => x.Name == "Actual").FirstOrDefault();
+					_a1AtomSetPoint = ipsDevice.Signals.Where(x => x.Name == "SetPoint").FirstOrDefault();
 					if (_a1AtomActual != null)
 						_a1AtomActual.ValueChanged += new ici.ips.ChangedEventHandler<ici.ips.SignalBase>(this.ValueChanged);
 					if (_a1AtomSetPoint != null)
 						_a1AtomSetPoint.ValueChanged += new ici.ips.ChangedEventHandler<ici.ips.SignalBase>(this.ValueChanged);
 					// MinVal and MaxVal bound both the plotted Y axis and the values accepted
 					// while sampling.
-					var parMin = ips.Parameters.Where(x => x.Name == "MinVal").FirstOrDefault();
+					var parMin = ipsDevice.Parameters.Where(x => x.Name == "MinVal").FirstOrDefault();
 					if (parMin != null)
 						_minY = (double)parMin.Value;
-					var parMax = ips.Parameters.Where(x => x.Name == "MaxVal").FirstOrDefault();
+					var parMax = ipsDevice.Parameters.Where(x => x.Name == "MaxVal").FirstOrDefault();
 					if (parMax != null)
 						_maxY = (double)parMax.Value;
 				}
