@@ -13,7 +13,7 @@ namespace DRAVEVIO.Robotics.Paint.TPU.Screens.IPS
 	/// </summary>
 	public class TpuWndBrushFactors : TpuWindowBasePaint
 	{
-		#region private constants
+		#region private fields
 
 		private AutoResetEvent _factorsUpdated = new AutoResetEvent(false);
 		private DRAVEVIO.Robotics.Paint.PIB.BrushDevice _brushDevice;

@@ -444,10 +444,9 @@ namespace DRAVEVIO.Robotics.Paint.TPU.Screens.IPS
                     return;
                 }
 
-                // ColumnsHeader minus itself is always 0, the '#' column. That cell's Tag holds
-                // the Brush for its row.
-                gridData.Items[gridData.ColumnsHeader - gridData.ColumnsHeader, row].Text = row.ToString();
-                gridData.Items[gridData.ColumnsHeader - gridData.ColumnsHeader, row].Tag = brush;
+                // Column 0 is the '#' column. That cell's Tag holds the Brush for its row.
+                gridData.Items[0, row].Text = row.ToString();
+                gridData.Items[0, row].Tag = brush;
 
                 for (int i = 0; i < brush.Data.Length; i++)
                 {
@@ -739,7 +738,7 @@ namespace DRAVEVIO.Robotics.Paint.TPU.Screens.IPS
                 // Get selected row from TpuGrid
                 int row = gridData.Row;
 
-                // Retrieve a reference to teh Brush Data for the selected cell in TpuGrid
+                // Retrieve a reference to the Brush Data for the selected cell in TpuGrid
                 BrushData bd = gridItem.Tag as BrushData;
                 Brush brush;
                 // A cell without BrushData is in the trailing empty row. A new brush is created in
@@ -897,7 +896,7 @@ namespace DRAVEVIO.Robotics.Paint.TPU.Screens.IPS
                 }
 
                 // An empty cell or text that cannot be parsed opens the number pad with 0.
-                double value = 0f;
+                double value = 0;
 
                 if (gridItem.Text != null && gridItem.Text.Length > 0)
                 {
@@ -907,7 +906,7 @@ namespace DRAVEVIO.Robotics.Paint.TPU.Screens.IPS
                     }
                     catch
                     {
-                        value = 0f;
+                        value = 0;
                     }
                 }
 
@@ -1018,18 +1017,18 @@ namespace DRAVEVIO.Robotics.Paint.TPU.Screens.IPS
         {
             try
             {
-                if (obj is BrushTable)
+                if (obj is BrushTable table)
                 {
-                    if (((BrushTable)obj).Save())
+                    if (table.Save())
                     {
-                        base.TpuShowMessage(string.Format(this.GetString("Saved"), ((BrushTable)obj).Name), enumIndicatorType.IndAccept);
+                        base.TpuShowMessage(string.Format(this.GetString("Saved"), table.Name), enumIndicatorType.IndAccept);
                         // After a successful save, changed cells go back to Normal, which turns
                         // blue cells black.
                         this.BeginInvoke(new Handler(NormalizeGridChangedChannelStatus));
                     }
                     else
                     {
-                        base.TpuShowMessage(string.Format(this.GetString("SavingFailed"), ((BrushTable)obj).Name), enumIndicatorType.IndReject);
+                        base.TpuShowMessage(string.Format(this.GetString("SavingFailed"), table.Name), enumIndicatorType.IndReject);
                     }
                 }
                 else
@@ -1050,19 +1049,19 @@ namespace DRAVEVIO.Robotics.Paint.TPU.Screens.IPS
         {
             try
             {
-                if (obj is BrushTable)
+                if (obj is BrushTable table)
                 {
                     // Applying first saves the table and switches the device to it only if the
                     // save succeeded.
-                    if (((BrushTable)obj).Save())
+                    if (table.Save())
                     {
-                        SelectedBrushDevice.BrushTable = ((BrushTable)obj).Index;
-                        base.TpuShowMessage(string.Format(this.GetString("AppliedSucessfully"), ((BrushTable)obj).Name), enumIndicatorType.IndAccept);
+                        SelectedBrushDevice.BrushTable = table.Index;
+                        base.TpuShowMessage(string.Format(this.GetString("AppliedSucessfully"), table.Name), enumIndicatorType.IndAccept);
                         this.BeginInvoke(new Handler(NormalizeGridChangedChannelStatus));
                     }
                     else
                     {
-                        base.TpuShowMessage(string.Format(this.GetString("FailedToApply"), ((BrushTable)obj).Name), enumIndicatorType.IndReject);
+                        base.TpuShowMessage(string.Format(this.GetString("FailedToApply"), table.Name), enumIndicatorType.IndReject);
                     }
                 }
                 else
@@ -1258,24 +1257,20 @@ namespace DRAVEVIO.Robotics.Paint.TPU.Screens.IPS
                                 Match match = Regex.Match(popupAlphaPad.Value, @"(?i)table(?<Index>\d+)");
 
                                 int indexNew = 0;
-                                System.Action handler = null;
 
                                 if (match.Success)
                                 {
                                     indexNew = System.Int32.Parse(match.Groups["Index"].Value);                                    
 
-                                    if (handler == null)
+                                    // The creation is wrapped in a delegate so that it can
+                                    // either run at once or be carried as the Tag of the
+                                    // replace-confirmation popup. The TpuPopupMessage branch
+                                    // below runs it only on Yes.
+                                    System.Action handler = delegate()
                                     {
-                                        // The creation is wrapped in a delegate so that it can
-                                        // either run at once or be carried as the Tag of the
-                                        // replace-confirmation popup. The TpuPopupMessage branch
-                                        // below runs it only on Yes.
-                                        handler = delegate()
-                                        {
-                                            BrushTable bt = SelectedBrushDevice.CreateNewBrushTable(indexNew);                                            
-                                            LoadTable(SelectedBrushDevice, bt.FileInfo);
-                                        };
-                                    }
+                                        BrushTable bt = SelectedBrushDevice.CreateNewBrushTable(indexNew);                                            
+                                        LoadTable(SelectedBrushDevice, bt.FileInfo);
+                                    };
 
                                     if (SelectedBrushDevice.GetBrushTable(indexNew) != null)
                                     {
@@ -1325,7 +1320,6 @@ namespace DRAVEVIO.Robotics.Paint.TPU.Screens.IPS
                                 System.Action handler = delegate()
                                 {
                                     BrushTable brushTable = SelectedBrushDevice.CreateNewBrushTable(indexNew, SelectedBrushTable);
-                                    string fullpath = brushTable.FileInfo.FullPath;
                                     LoadTable(SelectedBrushDevice, brushTable.FileInfo);
                                 };
 
@@ -1532,7 +1526,6 @@ namespace DRAVEVIO.Robotics.Paint.TPU.Screens.IPS
                                 this.Invoke(new Handler<int, int, BrushDataStatus>(SetGridItemColor), nCol + gridData.ColumnsHeader, nRow + gridData.RowsHeader, BrushDataStatus.Normal);
                             }
                         }
-                        bd = null;
                     }
                     // nRow also advances for null brushes, so it stays aligned with grid rows.
                     nRow++;

@@ -108,7 +108,7 @@ namespace DRAVEVIO.Robotics.Paint.TPU.Screens.IPS
                 for (int n = 0; n < nodes.Length; n++)
                 {
                     // Rows are posted one at a time in the order GetIdrives returns them.
-                    BeginInvoke(new Handler<IdriveNode>(AddItem), new object[] { nodes[n] });
+                    BeginInvoke(new Handler<IdriveNode>(AddItem), nodes[n]);
                 }
             }
             catch (Exception ex)
@@ -193,23 +193,23 @@ namespace DRAVEVIO.Robotics.Paint.TPU.Screens.IPS
 
         #endregion
 
-        #region Converted to messages
+        #region Popups
 
         protected override void TpuPopupFinished(TpuPopupBase tpuPopup)
         {
             base.TpuPopupFinished(tpuPopup);
 
             // Only an OK result with a drive node attached starts the change.
-            if (tpuPopup is TpuPopupNumPad num && num.DialogResult == DialogResult.OK)
+            if (tpuPopup is TpuPopupNumPad numPad && numPad.DialogResult == DialogResult.OK)
             {
-                IdriveNode node = (num as Control).Tag as IdriveNode;
+                IdriveNode node = numPad.Tag as IdriveNode;
                 if (node != null)
                 {
                     try
                     {
                         // The waiting message must be hidden again if queuing the job fails.
                         TpuShowWaitingMessage(enumIndicatorText.WaitingForResponse);
-                        QueueJob2(new WorkHandler2(SetMacID), node, num.Value);
+                        QueueJob2(new WorkHandler2(SetMacID), node, numPad.Value);
                     }
                     catch
                     {
@@ -222,10 +222,10 @@ namespace DRAVEVIO.Robotics.Paint.TPU.Screens.IPS
         /// <summary>
         /// Runs as a queued job; the number pad delivers its value boxed as a double.
         /// </summary>
-        private void SetMacID(object obj1, object obj2)
+        private void SetMacID(object nodeObject, object valueObject)
         {
-            IdriveNode node = obj1 as IdriveNode;
-            double macID = (double)obj2;
+            IdriveNode node = nodeObject as IdriveNode;
+            double macID = (double)valueObject;
 
             // The double is truncated to uint; a negative or fractional entry is not checked here.
             if (node.SetMacID((uint)macID))

@@ -296,7 +296,6 @@ namespace DRAVEVIO.Robotics.Paint.TPU.Screens.IPS
 				{
 					return;
 				}
-				item = null;
 
 				_parameters = device.GetParameters();
 
@@ -324,7 +323,7 @@ namespace DRAVEVIO.Robotics.Paint.TPU.Screens.IPS
 				if (lbSets.Items.Count > 0)
 				{
 					lbSets.Cursor	= 0;
-					lbColors_OnCursorChanged(lbSets.Cursor);
+					lbSets_OnCursorChanged(lbSets.Cursor);
 				}
 
 				// With a single set there is nothing to choose, so the list is disabled.
@@ -345,13 +344,13 @@ namespace DRAVEVIO.Robotics.Paint.TPU.Screens.IPS
 			}
 		}
 
-		private void lbColors_OnCursorChanged(int cursor)
+		private void lbSets_OnCursorChanged(int cursor)
 		{
 			try
 			{
 				if (InvokeRequired)
 				{
-					BeginInvoke(new TpuListBox.TpuListBox_OnCursorChanged(lbColors_OnCursorChanged), cursor);
+					BeginInvoke(new TpuListBox.TpuListBox_OnCursorChanged(lbSets_OnCursorChanged), cursor);
 					return;
 				}
 
@@ -376,7 +375,6 @@ namespace DRAVEVIO.Robotics.Paint.TPU.Screens.IPS
 					TpuShowPopup(popup);
 				}
 				
-				_currentParameters	= null;
 				_currentParameters	= lbSets.Items[cursor].Tag as EditParameters;
 				if (_currentParameters == null)
 				{
@@ -454,7 +452,7 @@ namespace DRAVEVIO.Robotics.Paint.TPU.Screens.IPS
 			{
 				if (InvokeRequired) 
 				{ 
-					BeginInvoke(new DRAVEVIO.Robotics.Paint.TPU.Controls.TpuGrid.TpuGrid_OnEnter(gridData_OnEnter), new object[] { }); 
+					BeginInvoke(new DRAVEVIO.Robotics.Paint.TPU.Controls.TpuGrid.TpuGrid_OnEnter(gridData_OnEnter)); 
 					return;
 				}
 
@@ -849,7 +847,6 @@ namespace DRAVEVIO.Robotics.Paint.TPU.Screens.IPS
 			{
 				return null;
 			}
-			item = null;
 
 			return device;
 		}
@@ -970,7 +967,7 @@ namespace DRAVEVIO.Robotics.Paint.TPU.Screens.IPS
             this.lbSets.Size = new System.Drawing.Size(234, 18);
             this.lbSets.TabIndex = 4;
             this.lbSets.Transparent = false;
-            this.lbSets.OnCursorChanged += new DRAVEVIO.Robotics.Paint.TPU.Controls.TpuListBox.TpuListBox_OnCursorChanged(this.lbColors_OnCursorChanged);
+            this.lbSets.OnCursorChanged += new DRAVEVIO.Robotics.Paint.TPU.Controls.TpuListBox.TpuListBox_OnCursorChanged(this.lbSets_OnCursorChanged);
             // 
             // lblSet
             // 

@@ -131,7 +131,7 @@ namespace DRAVEVIO.Robotics.Paint.TPU.Screens.IPS
 				// the UI thread before touching controls.
 				if (this.InvokeRequired)
 				{
-					BeginInvoke(new ici.ips.Purger.Handler<int>(_purger_PurgeTimerChanged), new object[] { value });
+					BeginInvoke(new ici.ips.Purger.Handler<int>(_purger_PurgeTimerChanged), value);
 					return;
 				}
 
@@ -151,7 +151,7 @@ namespace DRAVEVIO.Robotics.Paint.TPU.Screens.IPS
 			{
 				if (this.InvokeRequired)
 				{
-					BeginInvoke(new ici.ips.Purger.Handler<ici.ips.PurgeState>(_purger_PurgeStateChanged), new object[] { value });
+					BeginInvoke(new ici.ips.Purger.Handler<ici.ips.PurgeState>(_purger_PurgeStateChanged), value);
 					return;
 				}
 
@@ -203,7 +203,7 @@ namespace DRAVEVIO.Robotics.Paint.TPU.Screens.IPS
 			{
 				if (this.InvokeRequired)
 				{
-					BeginInvoke(new ici.ips.Purger.Handler<int>(_purger_CfgTimeChanged), new object[] { value });
+					BeginInvoke(new ici.ips.Purger.Handler<int>(_purger_CfgTimeChanged), value);
 					return;
 				}
 
